@@ -1,0 +1,127 @@
+namespace C1.Data.SchemaObjects
+{
+	/// <summary>
+	/// A set of table views and the view relations between them.
+	/// </summary>
+	public abstract class Diagram
+	{
+		private string name = "";
+		private TableViewCollection tableViews = new TableViewCollection();
+		private ViewRelationCollection viewRelations = new ViewRelationCollection();
+
+		public string Name
+		{
+			get { return name; }
+			set { name = value; }
+		}
+
+		public TableViewCollection TableViews { get { return tableViews; } }
+		public ViewRelationCollection ViewRelations { get { return viewRelations; } }
+	}
+
+	/// <summary>
+	/// The diagram a data set is built from; it adds itself to the schema's data set definitions.
+	/// </summary>
+	public class DataSetDef : Diagram
+	{
+		public DataSetDef(Schema schema)
+		{
+			if (schema != null)
+				schema.DataSetDefs.Add(this);
+		}
+
+		public FieldDefaults FieldDefaults { get; set; }
+	}
+
+	/// <summary>
+	/// A view of a table inside a diagram; it adds itself to the diagram's table views.
+	/// </summary>
+	public class TableView
+	{
+		private string name = "";
+		private string fillSort = "";
+		private Diagram diagram;
+		private TableViewFieldCollection fields = new TableViewFieldCollection();
+
+		public TableView(Diagram diagram, Table table)
+		{
+			this.diagram = diagram;
+			Table = table;
+			AllowAddNew = true;
+			AllowDelete = true;
+			if (diagram != null)
+				diagram.TableViews.Add(this);
+		}
+
+		public string Name
+		{
+			get { return name; }
+			set { name = value; }
+		}
+
+		public TableViewFieldCollection Fields { get { return fields; } }
+		public Table Table { get; set; }
+		public Diagram Diagram { get { return diagram; } }
+		public DataAccessModeEnum DataAccessMode { get; set; }
+		public bool ReadOnly { get; set; }
+		public bool AllowAddNew { get; set; }
+		public bool AllowDelete { get; set; }
+
+		public string FillSort
+		{
+			get { return fillSort; }
+			set { fillSort = value == null ? "" : value; }
+		}
+	}
+
+	/// <summary>
+	/// A view of a database table inside a composite table's definition.
+	/// </summary>
+	public class CompositeDefView : TableView
+	{
+		public CompositeDefView(CompositeTableDef def, Table table) : base(def, table)
+		{
+		}
+	}
+
+	/// <summary>
+	/// A relation between two table views of a diagram; it adds itself to the diagram's view
+	/// relations.
+	/// </summary>
+	public class ViewRelation
+	{
+		private string name = "";
+		private Relation relation;
+
+		public ViewRelation(Diagram diagram, Relation relation)
+		{
+			this.relation = relation;
+			if (relation != null)
+				name = relation.Name;
+			if (diagram != null)
+				diagram.ViewRelations.Add(this);
+		}
+
+		public string Name
+		{
+			get { return name; }
+			set { name = value; }
+		}
+
+		public TableView Parent { get; set; }
+		public TableView Child { get; set; }
+		public Relation Relation { get { return relation; } }
+		public bool ExposedInBinding { get; set; }
+		public bool GetRowsEvent { get; set; }
+	}
+
+	/// <summary>
+	/// A view relation inside a composite table's definition: the join of two of its views.
+	/// </summary>
+	public class CompositeDefRelation : ViewRelation
+	{
+		public CompositeDefRelation(CompositeTableDef def, Relation relation) : base(def, relation)
+		{
+		}
+	}
+}
