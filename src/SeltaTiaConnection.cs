@@ -690,7 +690,7 @@ namespace C1.Data.Express{
 			}
 
 			switch(connectionType) {
-				case ConnectionTypeEnum.SqlClient:
+				case ConnectionTypeEnum.SqlServer:
 				// The existing SqlConnection or OleDbConnection is kept when the type already
 				// matches. Engine and bridge connections are always recreated from the schema
 				// connection.

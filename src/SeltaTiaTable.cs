@@ -509,7 +509,7 @@ namespace C1.Data.Express
 				Data.SchemaObjects.TableView oldTableView=null;
 				Data.SchemaObjects.Table copyTable = null;
     			Data.SchemaObjects.Schema newSchema = value==null?expressConn.Schema:value.Schema;
-    			Data.SchemaObjects.ConnectionTypeEnum connectionType = value==null?Data.SchemaObjects.ConnectionTypeEnum.OLEDB:value.ConnectionType;
+    			Data.SchemaObjects.ConnectionTypeEnum connectionType = value==null?Data.SchemaObjects.ConnectionTypeEnum.OleDb:value.ConnectionType;
 
 				if (this.parentInit)
 				{
@@ -818,7 +818,7 @@ namespace C1.Data.Express
                 if (value == DbTableName)
                     return;
 
-                Data.Design.SchemaImporter tempSchemaDef = new Data.Design.SchemaImporter(this.SchemaDefinition, this.ConnectionType);
+                SchemaImporter tempSchemaDef = new SchemaImporter(this.SchemaDefinition, this.ConnectionType);
                 tempSchemaDef.IncludeTables = true;
 
                 ArrayList tableList = new ArrayList();
@@ -880,7 +880,7 @@ namespace C1.Data.Express
 		Editor("C1.Data.Express.Designers.SeltaTiaConnectionTypeEditor, C1.Data.Design", typeof(System.Drawing.Design.UITypeEditor)),
 		C1Description("SeltaTiaTable.ConnectionType", "Gets or sets a value determining the software (middleware or native) used to connect to the database."),
 		C1Category("Data"),
-		DefaultValue(SchemaObjects.ConnectionTypeEnum.OLEDB)
+		DefaultValue(SchemaObjects.ConnectionTypeEnum.OleDb)
 		]
 		public C1.Data.SchemaObjects.ConnectionTypeEnum ConnectionType
 		{ 

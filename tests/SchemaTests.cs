@@ -31,9 +31,7 @@ namespace C1.Data.Tests
 			ct.Name = "CompositeTable";
 			TableView pv = new CompositeDefView(ct.CompositeTableDef, parent);
 			pv.Name = "Customers";
-			TableViewField pvf = new TableViewField(pv);
-			pvf.Name = "Name";
-			pvf.TableField = parent.Fields["Name"];
+			TableViewField pvf = pv.Fields["Name"];
 			TableView cv = new CompositeDefView(ct.CompositeTableDef, child);
 			cv.Name = "Orders";
 			ViewRelation dr = new CompositeDefRelation(ct.CompositeTableDef, rel);
@@ -71,7 +69,8 @@ namespace C1.Data.Tests
 			CompositeTable lct = (CompositeTable)loaded.Tables["CompositeTable"];
 			TableViewField lbound = loaded.DataSetDefs[0].TableViews[0].Fields["Bound"];
 			Assert.Same(lct.Fields[0], lbound.TableField);
-			Assert.Same(loaded.Tables["Customers"].Fields["Name"], lct.CompositeTableDef.TableViews[0].Fields[0].TableField);
+			Assert.Same(loaded.Tables["Customers"].Fields["Name"], lct.CompositeTableDef.TableViews[0].Fields["Name"].TableField);
+			Assert.Equal(2, lct.CompositeTableDef.TableViews[0].Fields.Count);
 			Assert.Equal(typeof(string), lbound.Type);
 			Assert.Equal(typeof(int), loaded.DataSetDefs[0].TableViews[0].Fields["Calc"].Type);
 			Assert.Same(loaded.Relations[0], ((CompositeRelation)loaded.Relations["Composite"]).SimpleRelation);

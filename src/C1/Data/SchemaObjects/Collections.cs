@@ -14,6 +14,11 @@ namespace C1.Data.SchemaObjects
 			InnerList.Add(item);
 		}
 
+		internal void Remove(object item)
+		{
+			InnerList.Remove(item);
+		}
+
 		internal int IndexOfName(string name)
 		{
 			if (name == null)

@@ -11,10 +11,16 @@ namespace C1.Data.SchemaObjects
 	/// </summary>
 	public class SqlInfo
 	{
+		private bool alwaysEscapeNames = true;
+
 		/// <summary>
 		/// Whether table and field names are always quoted in generated SQL.
 		/// </summary>
-		public bool AlwaysEscapeNames { get; set; }
+		public bool AlwaysEscapeNames
+		{
+			get { return alwaysEscapeNames; }
+			set { alwaysEscapeNames = value; }
+		}
 	}
 
 	/// <summary>

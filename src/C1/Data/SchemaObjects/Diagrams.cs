@@ -41,6 +41,7 @@ namespace C1.Data.SchemaObjects
 		private string name = "";
 		private string fillSort = "";
 		private Diagram diagram;
+		private Table table;
 		private TableViewFieldCollection fields = new TableViewFieldCollection();
 
 		public TableView(Diagram diagram, Table table)
@@ -60,7 +61,22 @@ namespace C1.Data.SchemaObjects
 		}
 
 		public TableViewFieldCollection Fields { get { return fields; } }
-		public Table Table { get; set; }
+		public Table Table
+		{
+			get { return table; }
+			set
+			{
+				Table old = table;
+				table = value;
+				if (old != value)
+					OnTableChanged();
+			}
+		}
+
+		internal virtual void OnTableChanged()
+		{
+		}
+
 		public Diagram Diagram { get { return diagram; } }
 		public DataAccessModeEnum DataAccessMode { get; set; }
 		public bool ReadOnly { get; set; }
@@ -81,6 +97,22 @@ namespace C1.Data.SchemaObjects
 	{
 		public CompositeDefView(CompositeTableDef def, Table table) : base(def, table)
 		{
+		}
+
+		/// <summary>
+		/// The view shows every field of its table.
+		/// </summary>
+		internal override void OnTableChanged()
+		{
+			Fields.Clear();
+			if (Table == null)
+				return;
+			foreach (TableField f in Table.Fields)
+			{
+				TableViewField v = new TableViewField(this);
+				v.Name = f.Name;
+				v.TableField = f;
+			}
 		}
 	}
 

@@ -1,14 +1,11 @@
 namespace C1.Data.SchemaObjects
 {
 	/// <summary>
-	/// The kind of database a schema connection reaches. OLEDB and SqlServer are other names of
-	/// OleDb and SqlClient.
+	/// The kind of database a schema connection reaches.
 	/// </summary>
 	public enum ConnectionTypeEnum
 	{
 		OleDb = 0,
-		OLEDB = 0,
-		SqlClient = 1,
 		SqlServer = 1,
 		Oracle = 2,
 		MSOracle = 3,

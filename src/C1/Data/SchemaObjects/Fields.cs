@@ -159,6 +159,27 @@ namespace C1.Data.SchemaObjects
 		{
 			return Name;
 		}
+
+		/// <summary>
+		/// Takes the field's own settings, not those it reads through its reference.
+		/// </summary>
+		internal virtual void CopyFrom(Field f)
+		{
+			name = f.name;
+			dataType = f.dataType;
+			primaryKey = f.primaryKey;
+			readOnly = f.readOnly;
+			readOnlyUnlessNew = f.readOnlyUnlessNew;
+			autoIncrement = f.autoIncrement;
+			autoIncrementSeed = f.autoIncrementSeed;
+			autoIncrementSequenceName = f.autoIncrementSequenceName;
+			autoIncrementStep = f.autoIncrementStep;
+			unique = f.unique;
+			maxLength = f.maxLength;
+			precision = f.precision;
+			scale = f.scale;
+			nativeDbType = f.nativeDbType;
+		}
 	}
 
 	/// <summary>
@@ -211,6 +232,21 @@ namespace C1.Data.SchemaObjects
 		{
 			get { return allowDbNull; }
 			set { allowDbNull = value; }
+		}
+
+		internal override void CopyFrom(Field f)
+		{
+			base.CopyFrom(f);
+			DbTableField d = f as DbTableField;
+			if (d == null)
+				return;
+			dbFieldName = d.dbFieldName;
+			allowDbNull = d.allowDbNull;
+			DataSourceReadOnly = d.DataSourceReadOnly;
+			UpdateIgnore = d.UpdateIgnore;
+			UpdateLocate = d.UpdateLocate;
+			UpdateRefresh = d.UpdateRefresh;
+			UpdateSet = d.UpdateSet;
 		}
 
 		public bool DataSourceReadOnly { get; set; }

@@ -9,6 +9,7 @@ namespace C1.Data.SchemaObjects
 
 		protected Relation(Schema schema)
 		{
+			Schema = schema;
 			if (schema != null)
 				schema.Relations.Add(this);
 		}
@@ -21,6 +22,7 @@ namespace C1.Data.SchemaObjects
 
 		public Table Parent { get; set; }
 		public Table Child { get; set; }
+		internal Schema Schema { get; private set; }
 	}
 
 	/// <summary>

@@ -258,6 +258,7 @@ namespace C1.Data.SchemaObjects
 				Table table = TableAt(schema, Int(ve, "Table"));
 				TableView v = d is CompositeTableDef ? new CompositeDefView((CompositeTableDef)d, table) : new TableView(d, table);
 				v.Name = ve.GetAttribute("Name");
+				v.Fields.Clear();
 				v.ReadOnly = Bool(ve, "ReadOnly");
 				v.AllowAddNew = Bool(ve, "AllowAddNew");
 				v.AllowDelete = Bool(ve, "AllowDelete");
