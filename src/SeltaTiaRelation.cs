@@ -235,6 +235,7 @@ namespace C1.Data.Express{
 			// present. UpdateViewRelation looks it up by this name.
 			relationName = newRelation.Name;
 			UpdateViewRelation();
+			RenameRelation();
 			return newRelation;
 		}
 

@@ -1170,6 +1170,8 @@ namespace C1.Data.Express
 					}
 				}
 				dbAdapter = value;
+				if (this.parentInit && this.IsSqlTable && !this.DesignMode)
+					((Data.SchemaObjects.DbTable)this.TableView.Table).DataAdapter = value;
 			}
 		}
         #endregion.
