@@ -156,12 +156,12 @@ namespace C1.Data.Express{
 				// the schema relation and its view relation first keeps relationName matching both
 				// for later lookups.
 				relName = Schema.GetUniqueName(conn.Schema.Relations, relName + "_", relName, oldRel);
+				// The view relation is found by the old name, so it is looked up before the
+				// schema relation and relationName change.
+				ViewRelation viewRelation = GetViewRelation();
 				oldRel.Name = relName;
 
 				// the view relation gets the same name
-				ViewRelation viewRelation = GetViewRelation();
-				// The view relation is found by the old name, so this rename must come before
-				// relationName changes.
 				if(viewRelation != null)
 					viewRelation.Name = relName;
 

@@ -1,0 +1,100 @@
+using System;
+using System.Data;
+using C1.Data.Express;
+using C1.Data.Express.Designers;
+using C1.Data.SchemaObjects;
+using Xunit;
+
+namespace C1.Data.Tests
+{
+	public class CompositeTests
+	{
+		/// <summary>
+		/// Customers joined to their Orders, as the composite table editor builds it.
+		/// </summary>
+		internal static CompositeTable Composite(Db db, SeltaTiaTable table)
+		{
+			Schema schema = table.SchemaDefinition;
+			SchemaImporter importer = new SchemaImporter(schema, ConnectionTypeEnum.OleDb);
+			importer.IncludeTables = true;
+			importer.Connection = schema.Connections[0];
+			importer.Open(db.ConnectionString);
+			importer.SelectedTables.Add("Customers");
+			importer.SelectedTables.Add("Orders");
+			importer.Import(false);
+			CompositeTable ct = new CompositeTable(schema);
+			ct.Name = "CompositeTable";
+			TableView customers = new CompositeDefView(ct.CompositeTableDef, schema.Tables["Customers"]);
+			customers.Name = "Customers";
+			TableView orders = new CompositeDefView(ct.CompositeTableDef, schema.Tables["Orders"]);
+			orders.Name = "Orders";
+			SimpleRelation rel = new SimpleRelation(schema);
+			rel.Name = "Rel";
+			rel.Parent = customers.Table;
+			rel.Child = orders.Table;
+			JoinCondition join = new JoinCondition(rel.Joins);
+			join.ParentField = rel.Parent.Fields["Id"];
+			join.ChildField = rel.Child.Fields["CustomerId"];
+			ViewRelation vr = new CompositeDefRelation(ct.CompositeTableDef, rel);
+			vr.Parent = customers;
+			vr.Child = orders;
+			return ct;
+		}
+
+		[Fact]
+		public void CompositeTableFillsThroughItsJoins()
+		{
+			using (Db db = new Db())
+			{
+				SeltaTiaTable table = new SeltaTiaTable();
+				table.ConnectionString = db.ConnectionString;
+				SeltaTiaDesignTimeHelper.SetCompositeTable(table, Composite(db, table));
+				Assert.True(table.IsCompositeTable);
+				Assert.Equal("CompositeTable", table.TableViewName);
+				SeltaTiaField name = new SeltaTiaField(table), amount = new SeltaTiaField(table);
+				name.Name = "Name";
+				amount.Name = "Amount";
+				name.DbTableName = "Customers";
+				name.DbFieldName = "Name";
+				amount.DbTableName = "Orders";
+				amount.DbFieldName = "Amount";
+				Assert.Equal("Orders", amount.DbTableName);
+				Assert.Equal("Invalid table name", Assert.Throws<Exception>(() => amount.DbTableName = "Bogus").Message);
+				Assert.Equal("Invalid field name", Assert.Throws<Exception>(() => amount.DbFieldName = "Bogus").Message);
+				amount.DbFieldName = "Amount";
+
+				DataView rows = (DataView)TableTests.Rows(table);
+				rows.Sort = "Name, Amount";
+				Assert.Equal(4, rows.Count);
+				Assert.Equal("Ann", rows[0]["Name"]);
+				Assert.Equal(10.5m, rows[0]["Amount"]);
+				Assert.Equal(DBNull.Value, rows[3]["Amount"]);
+			}
+		}
+
+		[Fact]
+		public void MainTableNamesPickTheSubTablesOfACompositeSide()
+		{
+			using (Db db = new Db())
+			{
+				SeltaTiaConnection conn = ConnectionTests.Connection(db);
+				SeltaTiaTable composite = new SeltaTiaTable();
+				composite.ConnectionComponent = conn;
+				SeltaTiaDesignTimeHelper.SetCompositeTable(composite, Composite(db, composite));
+				composite.TableName = "Composite";
+				SeltaTiaTable orders = ConnectionTests.Attach(conn, "Orders");
+				SeltaTiaRelation rel = conn.Relations.Add();
+				rel.ParentTable = composite;
+				rel.ChildTable = orders;
+				Assert.Equal("Table does not belong to the composite table.", Assert.Throws<Exception>(() => rel.MainParentTableName = "Bogus").Message);
+				rel.MainParentTableName = "Customers";
+				rel.Joins.Add("Id", "CustomerId");
+				Assert.Equal("Composite(Customers) - Orders", rel.SchemaRelationName);
+				CompositeRelation schemaRel = (CompositeRelation)conn.Schema.Relations[rel.SchemaRelationName];
+				Assert.Equal("Customers", schemaRel.ParentTableView.Name);
+				Assert.Same(conn.Schema.Tables["Customers"], schemaRel.SimpleRelation.Parent);
+				Assert.Equal(1, schemaRel.SimpleRelation.Joins.Count);
+			}
+		}
+	}
+}
