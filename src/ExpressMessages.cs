@@ -28,6 +28,10 @@ namespace C1.Data.Express
 		internal static readonly string RetrieveFieldsFailedMessage = C1.Util.Localization.F.dq("Could not retrieve fields. Check ConnectionString and DbTableName or SelectCommandText properties.");
 		internal static readonly string DataAdapterTypeMessage = C1.Util.Localization.F.dq("SeltaTiaTable.DataAdapter must inherit from System.Data.Common.DbDataAdapter.");
 		internal static readonly string DataAdapterRequiresSelectMessage = C1.Util.Localization.F.dq("SeltaTiaTable.DataAdapter property can be specified only if SeltaTiaTable.SelectCommandText is not empty.");
+		internal static readonly string mConnectionName = C1.Util.Localization.F.dq("SeltaTiaConnection relations");
+		internal static readonly string mSelParAndChildTable = C1.Util.Localization.F.dq("Please select the parent and the child table of relation '{0}'.");
+		internal static readonly string mSelCTInRelation = C1.Util.Localization.F.dq("Please select a table of the composite table in relation '{0}'.");
+		internal static readonly string mNoJoinInRelation = C1.Util.Localization.F.dq("Relation '{0}' has no join.");
 		internal static readonly string ExpressTableLabel = "ExpressTable";
 		internal static readonly string NewRelationName = "NewRelation";
 		/// <summary>

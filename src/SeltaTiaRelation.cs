@@ -37,6 +37,7 @@ namespace C1.Data.Express{
 		private ReferentialIntegrityRuleEnum	nUpdateRule;
 		private ReferentialIntegrityRuleEnum	nDeleteRule;
 		private bool						bGetRowsEvent;
+		private bool						bSchemaRefreshed;
 		#endregion
 
 		// Constructor
@@ -167,6 +168,25 @@ namespace C1.Data.Express{
 
 				relationName = relName;
 			}
+		}
+
+		// Reloads joins and constraint settings from the schema relation once per designer
+		// session; assigning the connection to the relation designer clears SchemaRefeshed.
+		internal bool SchemaRefeshed{
+			set{ bSchemaRefreshed = value; }
+		}
+
+		internal void LoadSchemaObjects(){
+			SimpleRelation rel = GetSimpleRelation();
+			if(bSchemaRefreshed || rel == null)
+				return;
+			joins.Clear();
+			for(int i=0; i<rel.Joins.Count; i++)
+				joins.AddFromCondition(rel.Joins[i]);
+			bEnforceConstraints = rel.EnforceConstraints;
+			nUpdateRule = rel.UpdateCascadeRule;
+			nDeleteRule = rel.DeleteCascadeRule;
+			bSchemaRefreshed = true;
 		}
 
 		// retrieving a relation to be updated

@@ -1045,6 +1045,12 @@ namespace C1.Data.Express
 			get{return this.parentInit;}
 		}
 
+		// A schema edited in a dialog is reported to the designer only for a table sited in one.
+		internal bool CanUpdateSchema
+		{
+			get{return this.DesignMode;}
+		}
+
 		protected override bool TraceDataSetNavigation
 		{
 			get { return true ;	}

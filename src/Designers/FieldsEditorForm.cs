@@ -378,21 +378,21 @@ namespace C1.Data.Express.Designers
 			// Snapshot of the current field layout, taken before the dialog can change anything,
 			// so Cancel can copy it back over the live table view.
 			C1.Data.SchemaObjects.TableView undoTableView = new TableView(table.TableView.Diagram, null);
-			Engine.CopyTableView(table.TableView, undoTableView);
+			Internal.SeltaTiaServices.CopyTableView(table.TableView, undoTableView);
 
 			dlg.Table = table;
 			if (dlg.ShowDialog() == DialogResult.Cancel)
 			{
 				C1.Data.SchemaObjects.TableView tableView = table.TableView;
-				Engine.CopyTableView(undoTableView, tableView);
-				table.Update();
+				Internal.SeltaTiaServices.CopyTableView(undoTableView, tableView);
+				table.RefreshFields();
 			}
 			else
 			{
 				service.OnComponentChanged(table, null, null, null);
 			}
 
-			table.Update();
+			table.RefreshFields();
 			// The undo snapshot is removed from its diagram's table views whichever button closed
 			// the dialog.
 			undoTableView.Diagram.TableViews.RemoveAt(undoTableView.Diagram.TableViews.IndexOf(undoTableView));
@@ -418,7 +418,7 @@ namespace C1.Data.Express.Designers
 				buttonUp.Enabled = listFields.SelectedIndices[0]>0 && 
 					listFields.Items.Count>1;
 				// Select field type
-				skipEvents = false;
+				skipEvents = true;
 				SeltaTiaField field = propertyField.SelectedObject as SeltaTiaField;
 				// Show values of existing fields
 				if (field.DbTableName==null||field.DbTableName=="")
@@ -433,7 +433,7 @@ namespace C1.Data.Express.Designers
 				{
 					// The table can be changed only in implicit composite mode. Otherwise the
 					// single table is fixed.
-					comboTableName.Enabled = fTable.ImplicitComposite;
+					comboTableName.Enabled = fTable.IsCompositeTable;
 					comboFieldName.Enabled = true;
 					comboTableName.SelectedIndex = comboTableName.Items.IndexOf(field.DbTableName);
 					comboFieldName.Items.Clear();
@@ -458,7 +458,7 @@ namespace C1.Data.Express.Designers
 				}
 				else
 				{
-					skipEvents = true;
+					skipEvents = false;
 				}
 			}
 		}
@@ -487,13 +487,13 @@ namespace C1.Data.Express.Designers
 			// Get list of fields
 			C1.Data.SchemaObjects.CompositeTable table = null;
 
-			if (fTable.ImplicitComposite)
+			if (fTable.IsCompositeTable)
 			{
-				table = fTable.Database.Tables[fTable.SchemaTableName] as CompositeTable;
+				table = fTable.SchemaDefinition.Tables[fTable.SchemaTableName] as CompositeTable;
 			}
 			
 			// Assign fields
-			if (fTable.ImplicitComposite)
+			if (fTable.IsCompositeTable)
 			{
 				// With more than one joined table view, names are qualified as "View.Field" to
 				// tell same-named columns apart.
@@ -516,7 +516,7 @@ namespace C1.Data.Express.Designers
 			}
 			else
 			{
-				C1.Data.SchemaObjects.DbTable inforTable = fTable.Database.Tables[fTable.SchemaTableName] as DbTable;
+				C1.Data.SchemaObjects.DbTable inforTable = fTable.SchemaDefinition.Tables[fTable.SchemaTableName] as DbTable;
 				for (int i=0; i<inforTable.Fields.Count; i++)
 				{
                     ListViewItem lwItem = form.listBox.Items.Add(inforTable.Fields[i].Name);
@@ -642,7 +642,7 @@ namespace C1.Data.Express.Designers
 		// Add calculate field
 		private void buttonAddCalcField_Click(object sender, System.EventArgs e)
 		{
-			skipEvents = false;
+			skipEvents = true;
 			// Add calculated field
 			SeltaTiaField expField = new SeltaTiaField(fTable);
 			expField.Name = C1.Data.SchemaObjects.Schema.GetUniqueName(fTable.Fields, 
@@ -655,7 +655,7 @@ namespace C1.Data.Express.Designers
 			item.Selected = true;
 			// Set initial DB values to the field definition
 			expField.DbTableName = "";
-			skipEvents = true;
+			skipEvents = false;
 		}
 		private void radioDbField_CheckedChanged(object sender, System.EventArgs e)
 		{
@@ -663,7 +663,7 @@ namespace C1.Data.Express.Designers
 				return;
 			SeltaTiaField field = listFields.SelectedItems[0].Tag as SeltaTiaField;
 
-			if (fTable.ImplicitComposite)
+			if (fTable.IsCompositeTable)
 			{
 				comboTableName.Enabled = true;
 			}
@@ -698,8 +698,8 @@ namespace C1.Data.Express.Designers
 			// Update UI
 			bool tmpFlag = skipEvents;
 			// Lets the combo reset below pass through the combo handlers.
-			skipEvents = false;
-			comboTableName.Enabled = fTable.ImplicitComposite && !radioCalculated.Checked;
+			skipEvents = true;
+			comboTableName.Enabled = fTable.IsCompositeTable && !radioCalculated.Checked;
 			comboFieldName.Enabled = !radioCalculated.Checked;
 
 			comboTableName.SelectedIndex = -1;
@@ -760,10 +760,10 @@ namespace C1.Data.Express.Designers
 		{
 			get{return fTable;}
 			// Must be set before ShowDialog. It fills the list, opens the schema importer for the
-			// tracked tables and loads the combo boxes, then sets skipEvents to true.
+			// tracked tables and loads the combo boxes, then sets skipEvents to false.
 			set 
 			{
-				skipEvents = false;
+				skipEvents = true;
 				fTable = value;
 				// Fill list of fields
 				for (int i=0; i<fTable.Fields.Count; i++)
@@ -774,10 +774,10 @@ namespace C1.Data.Express.Designers
 				}
 
 				// Fill comboboxes with table and field names for DB fields
-				importer = new SchemaImporter(fTable.Database, fTable.ConnectionType);
+				importer = new SchemaImporter(fTable.SchemaDefinition, fTable.ConnectionType);
 				importer.IncludeTables = true;
 				// Implicitly related tables
-				if (fTable.ImplicitComposite)
+				if (fTable.IsCompositeTable)
 				{
 					C1.Data.SchemaObjects.CompositeTable table = fTable.TableView.Table as C1.Data.SchemaObjects.CompositeTable;
 					for (int i=0; i<table.CompositeTableDef.TableViews.Count; i++)
@@ -820,7 +820,7 @@ namespace C1.Data.Express.Designers
 					buttonUp.Enabled = false;
 					buttonDown.Enabled = false;
 				}
-				skipEvents = true;
+				skipEvents = false;
 			}
 		}
 	}

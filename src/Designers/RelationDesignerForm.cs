@@ -7,7 +7,7 @@ using System.Collections;
 
 namespace C1.Data.Express.Designers
 {
-	using M = C1.Data.Express.Messages;
+	using M = C1.Data.Express.ExpressMessages;
 	
 	public class RelationDesignerForm : System.Windows.Forms.Form
 	{
@@ -508,9 +508,9 @@ namespace C1.Data.Express.Designers
 			{
 				SeltaTiaTable expTableLocal = _expressConn.ExpressTablesArray[i] as SeltaTiaTable;
 
-				if (expTableLocal.IsComposite) 
+				if (expTableLocal.IsCompositeTable) 
 				{
-					C1.Data.SchemaObjects.CompositeTable cTable = (expTableLocal.Schema.Tables[expTableLocal.SchemaTableName] as C1.Data.SchemaObjects.CompositeTable);
+					C1.Data.SchemaObjects.CompositeTable cTable = (expTableLocal.SchemaDefinition.Tables[expTableLocal.SchemaTableName] as C1.Data.SchemaObjects.CompositeTable);
 
 					for (int j = 0; j < cTable.CompositeTableDef.TableViews.Count; j++) 
 					{
@@ -582,7 +582,7 @@ namespace C1.Data.Express.Designers
 
 				// The sub-table combos are enabled only for composite tables; LoadParentCT must
 				// refill the items before MainParentTableName can be located in them.
-				this.comboParentTable.Enabled = ((_relation.ParentTable != null) ? _relation.ParentTable.IsComposite : false);
+				this.comboParentTable.Enabled = ((_relation.ParentTable != null) ? _relation.ParentTable.IsCompositeTable : false);
 				this.labelParentTable.Enabled = this.comboParentTable.Enabled;
 				if(this.comboParentTable.Enabled)
 				{
@@ -594,7 +594,7 @@ namespace C1.Data.Express.Designers
 					this.comboParentTable.SelectedIndex = -1;
 				}
 
-				this.comboChildTable.Enabled = ((_relation.ChildTable != null) ? _relation.ChildTable.IsComposite : false);
+				this.comboChildTable.Enabled = ((_relation.ChildTable != null) ? _relation.ChildTable.IsCompositeTable : false);
 				this.labelChildTable.Enabled = this.comboChildTable.Enabled;
 				if(this.comboChildTable.Enabled)
 				{
@@ -643,8 +643,8 @@ namespace C1.Data.Express.Designers
 		}
 
 		/// <summary>
-		/// Builds the join dialog with the parent fields in comboIDColumn and the child fields in
-		/// comboFKColumn. Returns null when either table is unset or its field source cannot be
+		/// Builds the join dialog with the parent fields in comboParentFields and the child fields in
+		/// comboChildFields. Returns null when either table is unset or its field source cannot be
 		/// found, so callers must check for null before showing it. jIndex -1 means a new join;
 		/// otherwise the fields of that join are preselected.
 		/// </summary>
@@ -656,9 +656,9 @@ namespace C1.Data.Express.Designers
 			{
 				Table t = null;
 
-				if(_relation.ParentTable.IsComposite)
+				if(_relation.ParentTable.IsCompositeTable)
 				{
-					CompositeTable ct = (_relation.ParentTable.Schema.Tables[_relation.ParentTable.SchemaTableName] as CompositeTable);
+					CompositeTable ct = (_relation.ParentTable.SchemaDefinition.Tables[_relation.ParentTable.SchemaTableName] as CompositeTable);
 
 					// For a composite table the fields come from the chosen sub-table view; with
 					// no view chosen the lookup gives null and the form is not built.
@@ -670,7 +670,7 @@ namespace C1.Data.Express.Designers
 				}
 				else
 				{
-					t = _relation.ParentTable.Schema.Tables[_relation.ParentTable.SchemaTableName];
+					t = _relation.ParentTable.SchemaDefinition.Tables[_relation.ParentTable.SchemaTableName];
 				}
 
 				if ( t == null ) 
@@ -680,7 +680,7 @@ namespace C1.Data.Express.Designers
 
 				for(int i = 0; i < t.Fields.Count; i++)
 				{					
-					f.comboIDColumn.Items.Add(t.Fields[i].Name);
+					f.comboParentFields.Items.Add(t.Fields[i].Name);
 				}
 			}
 			else
@@ -692,9 +692,9 @@ namespace C1.Data.Express.Designers
 			{
 				Table t = null;
 
-				if(_relation.ChildTable.IsComposite)
+				if(_relation.ChildTable.IsCompositeTable)
 				{
-					CompositeTable ct = (_relation.ChildTable.Schema.Tables[_relation.ChildTable.SchemaTableName] as CompositeTable);
+					CompositeTable ct = (_relation.ChildTable.SchemaDefinition.Tables[_relation.ChildTable.SchemaTableName] as CompositeTable);
 
 					TableView tView = ct.CompositeTableDef.TableViews[_relation.MainChildTableName];
 					if ( tView != null ) 
@@ -704,7 +704,7 @@ namespace C1.Data.Express.Designers
 				}
 				else
 				{
-					t = _relation.ChildTable.Schema.Tables[_relation.ChildTable.SchemaTableName];
+					t = _relation.ChildTable.SchemaDefinition.Tables[_relation.ChildTable.SchemaTableName];
 				}
 
 				if ( t == null )
@@ -714,7 +714,7 @@ namespace C1.Data.Express.Designers
 
 				for(int i = 0; i < t.Fields.Count; i++)
 				{					
-					f.comboFKColumn.Items.Add(t.Fields[i].Name);
+					f.comboChildFields.Items.Add(t.Fields[i].Name);
 				}
 			}
 			else
@@ -724,8 +724,8 @@ namespace C1.Data.Express.Designers
 
 			if(jIndex > -1)
 			{
-				f.comboIDColumn.SelectedIndex = f.comboIDColumn.Items.IndexOf(_relation.Joins[jIndex].ParentFieldName);
-				f.comboFKColumn.SelectedIndex = f.comboFKColumn.Items.IndexOf(_relation.Joins[jIndex].ChildFieldName);
+				f.comboParentFields.SelectedIndex = f.comboParentFields.Items.IndexOf(_relation.Joins[jIndex].ParentFieldName);
+				f.comboChildFields.SelectedIndex = f.comboChildFields.Items.IndexOf(_relation.Joins[jIndex].ChildFieldName);
 			}	
 
 			return f;
@@ -742,9 +742,9 @@ namespace C1.Data.Express.Designers
 			comboParentTable.Items.Clear();			
 
 			CompositeTable ct = null;
-			if((_relation.ParentTable != null)&&(_relation.ParentTable.IsComposite))
+			if((_relation.ParentTable != null)&&(_relation.ParentTable.IsCompositeTable))
 			{
-				ct = (_relation.ParentTable.Schema.Tables[_relation.ParentTable.SchemaTableName] as CompositeTable);
+				ct = (_relation.ParentTable.SchemaDefinition.Tables[_relation.ParentTable.SchemaTableName] as CompositeTable);
 			}
 
 			if(ct == null) return;
@@ -765,9 +765,9 @@ namespace C1.Data.Express.Designers
 			comboChildTable.Items.Clear();
 
 			CompositeTable ct = null;
-			if((_relation.ChildTable != null)&&(_relation.ChildTable.IsComposite))
+			if((_relation.ChildTable != null)&&(_relation.ChildTable.IsCompositeTable))
 			{
-				ct = (_relation.ChildTable.Schema.Tables[_relation.ChildTable.SchemaTableName] as CompositeTable);
+				ct = (_relation.ChildTable.SchemaDefinition.Tables[_relation.ChildTable.SchemaTableName] as CompositeTable);
 			}
 
 			if(ct == null) return;
@@ -794,21 +794,21 @@ namespace C1.Data.Express.Designers
 				SeltaTiaRelation rxpr = _expressConn.Relations[i];
 
 				// 1) parent and child table should be specified
-				if(rxpr.ParentTable == null || rxpr.ChildTableName == null)
+				if(rxpr.ParentTable == null || rxpr.ChildTable == null)
 				{
 					this.ShowMessage(string.Format(M.mSelParAndChildTable, rxpr.SchemaRelationName));
 					return false;
 				}
 
 				// 2) parent table name should be specified if it's composite table
-				if((rxpr.ParentTable != null)&&(rxpr.ParentTable.IsComposite)&&(rxpr.MainParentTableName == ""))
+				if((rxpr.ParentTable != null)&&(rxpr.ParentTable.IsCompositeTable)&&(rxpr.MainParentTableName == ""))
 				{
 					this.ShowMessage(string.Format(M.mSelCTInRelation, rxpr.SchemaRelationName));
 					return false;
 				}
 
 				// 3) child table name should be specified if it's composite table
-				if((rxpr.ChildTable != null)&&(rxpr.ChildTable.IsComposite)&&(rxpr.MainChildTableName == ""))
+				if((rxpr.ChildTable != null)&&(rxpr.ChildTable.IsCompositeTable)&&(rxpr.MainChildTableName == ""))
 				{
 					this.ShowMessage(string.Format(M.mSelCTInRelation, rxpr.SchemaRelationName));
 					return false;
@@ -913,7 +913,7 @@ namespace C1.Data.Express.Designers
 
 			if(f != null && f.ShowDialog() == DialogResult.OK)
 			{
-				_relation.Joins.Add(f.comboIDColumn.SelectedItem.ToString(), f.comboFKColumn.SelectedItem.ToString());
+				_relation.Joins.Add(f.comboParentFields.SelectedItem.ToString(), f.comboChildFields.SelectedItem.ToString());
 				LoadData();
 			}
 		}
@@ -966,8 +966,8 @@ namespace C1.Data.Express.Designers
 
 			if (f != null && f.ShowDialog() == DialogResult.OK)
 			{
-				_relation.Joins[listJoins.SelectedIndex].ParentFieldName = f.comboIDColumn.SelectedItem.ToString();
-				_relation.Joins[listJoins.SelectedIndex].ChildFieldName = f.comboFKColumn.SelectedItem.ToString();
+				_relation.Joins[listJoins.SelectedIndex].ParentFieldName = f.comboParentFields.SelectedItem.ToString();
+				_relation.Joins[listJoins.SelectedIndex].ChildFieldName = f.comboChildFields.SelectedItem.ToString();
 
 				LoadData();
 				listJoins.SelectedIndex = jIndex;
@@ -1048,7 +1048,7 @@ namespace C1.Data.Express.Designers
 			int index = this.listRelations.SelectedIndices[0];
 			if(index == 0) return;
 
-			_expressConn.Relations.Move(index, index - 1);
+			_expressConn.Relations.SwapRelations(index, index - 1);
 			ListViewItem lItem = this.listRelations.Items.Insert(index - 1, this.listRelations.Items[index].Text);
 			lItem.Tag =  this.listRelations.Items[index + 1].Tag;
 			lItem.ImageIndex = this.listRelations.Items[index + 1].ImageIndex;
@@ -1067,7 +1067,7 @@ namespace C1.Data.Express.Designers
 
 			int index = this.listRelations.SelectedIndices[0];
 
-			_expressConn.Relations.Move(index, index + 1);
+			_expressConn.Relations.SwapRelations(index, index + 1);
 			ListViewItem lItem = this.listRelations.Items.Insert(index, this.listRelations.Items[index + 1].Text);
 			lItem.Tag =  this.listRelations.Items[index + 2].Tag;
 			lItem.ImageIndex = this.listRelations.Items[index + 2].ImageIndex;

@@ -71,7 +71,7 @@ namespace C1.Data.Express.Designers {
             DialogResult ret = DialogResult.Yes;
             // A confirmation is asked only when a non-custom schema already has fields; an empty
             // or custom table goes straight to the dialog.
-            if (!table.UseCustomSchema && table.Fields.Count > 0)
+            if (!table.IsCompositeTable && table.Fields.Count > 0)
             {
                 ret = System.Windows.Forms.MessageBox.Show(Strings.GetSchemaWillResetTheSchema,
                         Strings.SeltaTiaDialogTitle,
@@ -82,7 +82,7 @@ namespace C1.Data.Express.Designers {
             if (ret == DialogResult.Yes)
             {
                 object tableName = table.DbTableName;
-                bool result = SeltaTiaTableDesignerForm.ShowDesignerDialog(table, ref tableName);
+                bool result = TableDesignerForm.ShowDesignerDialog(table, ref tableName);
                 
                 if (result) {
                     // The change is reported only when the dialog returns true, so cancelling
@@ -95,7 +95,7 @@ namespace C1.Data.Express.Designers {
         internal void OnEditFields(object sender, EventArgs e)
         {
             SeltaTiaTable table = this.Component as SeltaTiaTable;
-            FieldsEditorForm.ShowDesignerDialog(table);
+            FieldsEditorForm.Edit(table);
         }
 
         internal void OnRefreshSchema(object sender, EventArgs e)
@@ -120,7 +120,7 @@ namespace C1.Data.Express.Designers {
 
             // The importer reads the current database schema over the table's connection string,
             // including tables.
-            SchemaImporter schemaImp = new SchemaImporter(table.Schema, table.ConnectionType);
+            SchemaImporter schemaImp = new SchemaImporter(table.SchemaDefinition, table.ConnectionType);
             schemaImp.IncludeTables = true;
             schemaImp.Open(table.ConnectionString);
             
@@ -128,12 +128,12 @@ namespace C1.Data.Express.Designers {
             
             // For a custom schema the composite field list is cleared and rebuilt from each
             // underlying view's fields.
-            if (table.UseCustomSchema) {
+            if (table.IsCompositeTable) {
                 CompositeTable compositeTable = table.TableView.Table as CompositeTable;
                 compositeTable.Fields.Clear();
                 for (int i = 0; i < compositeTable.CompositeTableDef.TableViews.Count; i++) {
                     TableView tableView = compositeTable.CompositeTableDef.TableViews[i];
-                    DbTable dbTable = Util.GetNewDbTableSchema(compositeTable.Schema, schemaImp, 
+                    DbTable dbTable = Internal.SeltaTiaServices.RefreshSimpleTable(compositeTable.Schema, schemaImp, 
                         compositeTable.CompositeTableDef.TableViews[i].Name);
                     if (dbTable != null) {
                         for (int j = 0; j < tableView.Fields.Count; j++) {
@@ -164,7 +164,7 @@ namespace C1.Data.Express.Designers {
             }
             else {
                 // A non-custom table takes a fresh copy of its schema table from the database.
-                newSchemaTable = Util.GetNewDbTableSchema(table.Schema, schemaImp, table.SchemaTableName); 
+                newSchemaTable = Internal.SeltaTiaServices.RefreshSimpleTable(table.SchemaDefinition, schemaImp, table.SchemaTableName); 
             }
             
             // The view fields are rebuilt from scratch so fields dropped from the schema
@@ -177,7 +177,7 @@ namespace C1.Data.Express.Designers {
             }
             // Loading the schema after rebuilding the fields lets the component pick up the new
             // field list before the change is reported.
-            table.LoadSchema();
+            table.RefreshFields();
             RaiseComponentChanged(null, null, null);
         }
     }

@@ -6,7 +6,7 @@ namespace C1.Data.Express.Designers {
     /// Designer for view components that only supplies the about box; it adds no verbs.
     /// </summary>
     public class SeltaTiaViewComponentDesigner : BaseFormAwareDesigner {
-        internal SeltaTiaViewComponentDesigner()
+        public SeltaTiaViewComponentDesigner()
         {                
         }
 

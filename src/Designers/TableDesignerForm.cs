@@ -628,6 +628,38 @@ namespace C1.Data.Express.Designers
 			set { kETable = value; }
 		}
 
+		/// <summary>
+		/// Edits a copy of the table's composite table, or a new one, over every table of the
+		/// database; OK hands it to the table and gives its name back.
+		/// </summary>
+		public static bool ShowDesignerDialog(SeltaTiaTable table, ref object tableName)
+		{
+			C1.Data.SchemaObjects.Schema schema = table.SchemaDefinition;
+			SchemaImporter importer = new SchemaImporter(schema, table.ConnectionType);
+			importer.IncludeTables = true;
+			importer.Open(table.InternalConnectionString);
+			foreach (string name in importer.Tables)
+				Internal.SeltaTiaServices.RefreshSimpleTable(schema, importer, name);
+			C1.Data.SchemaObjects.CompositeTable ct = table.IsCompositeTable
+				? (C1.Data.SchemaObjects.CompositeTable)Internal.SeltaTiaServices.CopyTable(table.TableView.Table, schema)
+				: new C1.Data.SchemaObjects.CompositeTable(schema);
+			ct.Name = C1.Data.SchemaObjects.Schema.GetUniqueName(schema.Tables, "CompositeTable_", "CompositeTable", ct);
+			using (TableDesignerForm form = new TableDesignerForm())
+			{
+				form.Importer = importer;
+				form.ExpressTable = table;
+				form.Table = ct;
+				if (form.ShowDialog() != DialogResult.OK)
+				{
+					Internal.SeltaTiaServices.RemoveUnusedSchemaElements(table.ExpressConnection);
+					return false;
+				}
+			}
+			SeltaTiaDesignTimeHelper.SetCompositeTable(table, ct);
+			tableName = ct.Name;
+			return true;
+		}
+
 		public C1.Data.SchemaObjects.CompositeTable Table
 		{
 			get { return kTable; }

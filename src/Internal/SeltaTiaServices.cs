@@ -31,8 +31,16 @@ namespace C1.Data.Express.Internal
 				foreach (TableView v in schema.DataSetDefs[i].TableViews)
 					Use(used, v.Table);
 			for (int i = schema.Tables.Count - 1; i >= 0; i--)
-				if (!used.Contains(schema.Tables[i]))
-					schema.Tables.RemoveAt(i);
+			{
+				if (used.Contains(schema.Tables[i]))
+					continue;
+				// A composite table takes the relations that join its views along.
+				CompositeTable ct = schema.Tables[i] as CompositeTable;
+				if (ct != null)
+					foreach (ViewRelation vr in ct.CompositeTableDef.ViewRelations)
+						RemoveRelation(vr.Relation);
+				schema.Tables.RemoveAt(i);
+			}
 			for (int i = schema.Relations.Count - 1; i >= 0; i--)
 			{
 				Relation r = schema.Relations[i];
