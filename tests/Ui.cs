@@ -20,17 +20,42 @@ namespace C1.Data.Tests
 			Timer timer = new Timer();
 			timer.Interval = 50;
 			Form last = null;
+			int idle = 0;
+			string stuck = null;
+			Exception failure = null;
 			timer.Tick += delegate
 			{
-				if (queue.Count == 0 || Application.OpenForms.Count == 0)
+				if (Application.OpenForms.Count == 0)
 					return;
 				Form top = Application.OpenForms[Application.OpenForms.Count - 1];
-				string type = (string)queue.Peek();
-				if (top == last || !top.Visible || top.GetType().Name != type)
+				if (queue.Count == 0 || top == last || !top.Visible || top.GetType().Name != (string)queue.Peek())
+				{
+					// A dialog no step expects is closed after a while, so a test fails instead of
+					// hanging.
+					if (top.Visible && top != last && ++idle > 60)
+					{
+						stuck = top.GetType().Name + " " + top.Text;
+						top.Close();
+					}
 					return;
+				}
+				idle = 0;
 				last = top;
 				queue.Dequeue();
-				((Action<Form>)queue.Dequeue())(top);
+				// Run outside the tick, so a dialog the step opens is driven by later ticks.
+				Action<Form> step = (Action<Form>)queue.Dequeue();
+				top.BeginInvoke((Action)delegate
+				{
+					try
+					{
+						step(top);
+					}
+					catch (Exception e)
+					{
+						failure = e;
+						top.Close();
+					}
+				});
 			};
 			timer.Start();
 			try
@@ -41,6 +66,9 @@ namespace C1.Data.Tests
 			{
 				timer.Stop();
 			}
+			if (failure != null)
+				throw new Exception("A dialog step failed", failure);
+			Assert.True(stuck == null, stuck);
 			Assert.Empty(queue);
 		}
 

@@ -96,7 +96,7 @@ namespace C1.Data.Express.Designers
 		}
 
 		/// <summary>
-		/// Opens the importer on the database tables of the table's definition.
+		/// Opens the importer on the database tables of the table's definition it lacks.
 		/// </summary>
 		internal static void OpenImporterWithTableDef(SeltaTiaTable table, SchemaImporter importer)
 		{
@@ -108,7 +108,11 @@ namespace C1.Data.Express.Designers
 				foreach (TableView v in ct.CompositeTableDef.TableViews)
 					if (v.Table is DbTable)
 						names.Add(((DbTable)v.Table).DbTableName);
-			importer.Open(table.InternalConnectionString, false, names);
+			for (int i = names.Count - 1; i >= 0; i--)
+				if (importer.InternalDataSet.Tables.Contains((string)names[i]))
+					names.RemoveAt(i);
+			if (names.Count > 0)
+				importer.Open(table.InternalConnectionString, false, names);
 		}
 	}
 
