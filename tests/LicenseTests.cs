@@ -1,3 +1,5 @@
+using System;
+using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using C1.Data.Express;
@@ -27,22 +29,14 @@ namespace C1.Data.Tests
 		public void ShowAboutBoxShowsTheAboutBox()
 		{
 			ProviderInfo.TestsBegin = true;
-			string shown = null;
-			Timer timer = new Timer();
-			timer.Interval = 100;
-			timer.Tick += delegate
+			ArrayList texts = new ArrayList();
+			SeltaTiaTable table = new SeltaTiaTable();
+			Ui.Drive(table.ShowAboutBox, "MessageBoxForm", (Action<Form>)delegate (Form box)
 			{
-				foreach (Form f in Application.OpenForms)
-				{
-					shown = f.Text;
-					f.Close();
-					timer.Stop();
-					return;
-				}
-			};
-			timer.Start();
-			new SeltaTiaTable().ShowAboutBox();
-			Assert.Equal("About SeltaTiaTable", shown);
+				texts.Add(box.Text);
+				Ui.Answer("OK", texts)(box);
+			});
+			Assert.Equal("About SeltaTiaTable", texts[0]);
 		}
 	}
 }
