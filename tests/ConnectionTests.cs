@@ -113,6 +113,23 @@ namespace C1.Data.Tests
 		}
 
 		[Fact]
+		public void TablesReachTheDatabaseThroughANewConnectionType()
+		{
+			using (Db db = new Db())
+			{
+				SeltaTiaConnection conn = Connection(db);
+				SeltaTiaTable customers = Attach(conn, "Customers");
+				conn.ConnectionType = ConnectionTypeEnum.SqlServer;
+				Assert.IsType<C1SqlServerConnection>(conn.Schema.Connections[0]);
+				conn.ConnectionType = ConnectionTypeEnum.OleDb;
+				conn.ConnectionString = db.ConnectionString;
+				Assert.Equal(1, conn.Schema.Connections.Count);
+				conn.Fill();
+				Assert.Equal(3, TableTests.Rows(customers).Count);
+			}
+		}
+
+		[Fact]
 		public void RemovingTheConnectionFromADesignerHostDetachesItsTables()
 		{
 			using (Db db = new Db())

@@ -33,8 +33,12 @@ namespace C1.Data.Tests
 				Assert.Equal("Deleting a PrimaryKey field is not allowed.", Assert.Throws<Exception>(() => table.Fields.RemoveAt(0)).Message);
 				table.Fields.RemoveAt(2);
 				Assert.Equal(2, table.Fields.Count);
+				table.Fields[1].PrimaryKey = true;
+				table.Fields.RemoveAt(0);
+				Assert.Equal("Name", table.Fields[0].Name);
+				Assert.Equal("Deleting a PrimaryKey field is not allowed.", Assert.Throws<Exception>(() => table.Fields.RemoveAt(0)).Message);
 				Assert.Null(table.TableView.Fields["City"]);
-				Assert.Equal(2, ((DataView)TableTests.Rows(table)).Table.Columns.Count);
+				Assert.Equal(1, ((DataView)TableTests.Rows(table)).Table.Columns.Count);
 			}
 		}
 

@@ -90,6 +90,7 @@ namespace C1.Data.Tests
 			Assert.Equal("T_2", Schema.GetUniqueName(schema.Tables, "T_", "T"));
 			Assert.Equal("T", Schema.GetUniqueName(schema.Tables, "T_", "T", a));
 			Assert.Null(schema.Tables["missing"]);
+			Assert.Throws<System.NotSupportedException>(() => Connection.CreateConnection(schema, ConnectionTypeEnum.Bridge));
 			Assert.Null(schema.Tables[(string)null]);
 		}
 
