@@ -48,7 +48,8 @@ namespace C1.Data.Tests
 			{
 				SeltaTiaTable table = new SeltaTiaTable();
 				table.ConnectionString = db.ConnectionString;
-				SeltaTiaDesignTimeHelper.SetCompositeTable(table, Composite(db, table));
+				CompositeTable ct = Composite(db, table);
+				SeltaTiaDesignTimeHelper.SetCompositeTable(table, ct);
 				Assert.True(table.IsCompositeTable);
 				Assert.Equal("CompositeTable", table.TableViewName);
 				SeltaTiaField name = new SeltaTiaField(table), amount = new SeltaTiaField(table);
@@ -69,6 +70,25 @@ namespace C1.Data.Tests
 				Assert.Equal("Ann", rows[0]["Name"]);
 				Assert.Equal(10.5m, rows[0]["Amount"]);
 				Assert.Equal(DBNull.Value, rows[3]["Amount"]);
+
+				// Written to each writable view: the new customer's key goes on to its new order.
+				DataRow ann = rows[0].Row, bob = rows[2].Row, cid = rows[3].Row;
+				ann["Amount"] = 11m;
+				bob.Delete();
+				DataRowView dan = rows.AddNew();
+				dan["Name"] = "Dan";
+				dan["Amount"] = 5m;
+				dan.EndEdit();
+				table.ExpressConnection.Update();
+				Assert.Equal(1L, db.Scalar("SELECT COUNT(*) FROM Orders WHERE OrderId = 1 AND Amount = 11"));
+				Assert.Equal(0L, db.Scalar("SELECT (SELECT COUNT(*) FROM Orders WHERE CustomerId = 2) + (SELECT COUNT(*) FROM Customers WHERE Id = 2)"));
+				Assert.Equal(1L, db.Scalar("SELECT COUNT(*) FROM Orders o JOIN Customers c ON c.Id = o.CustomerId WHERE c.Name = 'Dan' AND o.Amount = 5"));
+
+				ct.CompositeTableDef.TableViews["Customers"].ReadOnly = true;
+				cid["Name"] = "Cy";
+				table.ExpressConnection.Update();
+				Assert.Equal("Cid", db.Scalar("SELECT Name FROM Customers WHERE Id = 3"));
+				Assert.False(table.ExpressConnection.HasChanges());
 			}
 		}
 

@@ -69,8 +69,11 @@ namespace C1.Data.Tests
 				DataView rows = (DataView)TableTests.Rows(table);
 				Assert.Equal(3, rows.Count);
 				rows[1]["Name"] = "Bea";
+				rows[2].Delete();
 				table.ExpressConnection.Update();
 				Assert.Equal("Bea", db.Scalar("SELECT Name FROM Customers WHERE Id = 2"));
+				Assert.Equal(2L, db.Scalar("SELECT COUNT(*) FROM Customers"));
+				Assert.False(table.ExpressConnection.HasChanges());
 			}
 		}
 
@@ -166,13 +169,13 @@ namespace C1.Data.Tests
 				conn.WriteXml(stream);
 				StringWriter text = new StringWriter();
 				conn.WriteXml(new XmlTextWriter(text));
+				db.Exec("DELETE FROM Customers WHERE Id = 3");
 
 				foreach (Action<SeltaTiaConnection> read in new Action<SeltaTiaConnection>[] {
 					c => c.ReadXml(file), c => c.ReadXml(new MemoryStream(stream.ToArray())), c => c.ReadXml(XmlReader.Create(new StringReader(text.ToString()))) })
 				{
 					SeltaTiaConnection other = Connection(db);
 					SeltaTiaTable copy = Attach(other, "Customers");
-					other.FillOnRequest = false;
 					read(other);
 					DataView rows = (DataView)TableTests.Rows(copy);
 					Assert.Equal(3, rows.Count);

@@ -240,10 +240,34 @@ namespace C1.Data
 				}
 				if (keys.Count > 0)
 					dt.PrimaryKey = (DataColumn[])keys.ToArray(typeof(DataColumn));
+				if (view.Table is CompositeTable)
+					AddHiddenColumns(view, dt, ((CompositeTable)view.Table).CompositeTableDef);
 				tables.Add(new C1DataTable(this, view, dt));
 			}
 			foreach (ViewRelation vr in def.ViewRelations)
 				AddRelation(vr);
+		}
+
+		/// <summary>
+		/// Each sub-table's key and join fields that the composite table shows no field for get a
+		/// hidden column, so that its rows can be found and joined when they are written.
+		/// </summary>
+		private static void AddHiddenColumns(TableView view, DataTable dt, CompositeTableDef def)
+		{
+			foreach (TableView part in def.TableViews)
+				foreach (TableViewField vf in part.Fields)
+				{
+					bool join = false;
+					foreach (ViewRelation r in def.ViewRelations)
+						if (SimpleOf(r.Relation) != null && (r.Parent == part || r.Child == part))
+							foreach (JoinCondition j in SimpleOf(r.Relation).Joins)
+								join |= r.Parent == part ? j.ParentField == vf.Target : j.ChildField == vf.Target;
+					if (!(vf.Target is DbTableField) || !vf.PrimaryKey && !join || BoundColumn(Bound(view, dt, part), vf.Target) != null)
+						continue;
+					DataColumn col = dt.Columns.Add(part.Name + "." + vf.Name, vf.Type);
+					col.ColumnMapping = MappingType.Hidden;
+					col.ExtendedProperties["Part"] = vf;
+				}
 		}
 
 		private static bool IsInteger(Type t)
@@ -467,6 +491,12 @@ namespace C1.Data
 					fields += (fields == "" ? "" : ", ") + source;
 					columns.Add(t.Table.Columns[f.Name]);
 				}
+				foreach (DataColumn col in t.Table.Columns)
+					if (col.ExtendedProperties["Part"] is TableViewField)
+					{
+						fields += (fields == "" ? "" : ", ") + PartSource(conn, (TableViewField)col.ExtendedProperties["Part"]);
+						columns.Add(col);
+					}
 				from = FromOf(conn, view.Table);
 				foreach (FilterCondition fc in filter)
 					if (fc.TableView == view && fc.ConditionText.Trim() != "")
@@ -597,8 +627,16 @@ namespace C1.Data
 				return null;
 			CompositeTableField cf = f.TableField as CompositeTableField;
 			if (table is CompositeTable)
-				return cf == null || cf.TableViewField == null ? null : Quote(conn, cf.TableViewField.TableView.Name) + "." + Quote(conn, db.DbFieldName);
+				return cf == null || cf.TableViewField == null ? null : PartSource(conn, cf.TableViewField);
 			return Quote(conn, db.DbFieldName);
+		}
+
+		/// <summary>
+		/// The SELECT expression of a field of a composite table's view.
+		/// </summary>
+		private static string PartSource(Connection conn, TableViewField f)
+		{
+			return Quote(conn, f.TableView.Name) + "." + Quote(conn, DbName(f.Target as TableField));
 		}
 
 		/// <summary>
@@ -711,20 +749,21 @@ namespace C1.Data
 		{
 			TableView view = t.TableView;
 			DbTable db = view.Table as DbTable;
-			if (db == null)
+			CompositeTable ct = view.Table as CompositeTable;
+			if (db == null && ct == null)
 				return true;
 			DataRowState state = row.RowState;
-			Connection conn = ConnectionOf(db);
-			IDbConnection cn = db.DataMode == DataModeEnum.Virtual && db.DataAdapter is DbDataAdapter ? null : Open(session, conn);
+			Connection conn = ConnectionOf(view.Table);
+			IDbConnection cn = db != null && db.DataMode == DataModeEnum.Virtual && db.DataAdapter is DbDataAdapter ? null : Open(session, conn);
 			object insert = null, delete = null, update = null, select = null;
-			if (cn != null)
+			if (cn != null && db != null)
 			{
 				if (state == DataRowState.Added)
-					insert = BuildInsert(cn, conn, db, view, row);
+					insert = BuildInsert(cn, conn, db, Bound(view, row.Table, null), row);
 				else if (state == DataRowState.Deleted)
-					delete = BuildDelete(cn, conn, db, view, row);
+					delete = BuildDelete(cn, conn, db, Bound(view, row.Table, null), row);
 				else
-					update = BuildUpdate(cn, conn, db, view, row);
+					update = BuildUpdate(cn, conn, db, Bound(view, row.Table, null), row);
 			}
 			C1DataRow crow = t.RowOf(row);
 			RowEventStatusEnum status = schemaDef.RaiseBeforeUpdateRow(session, defName, crow, ref insert, ref delete, ref update, ref select);
@@ -742,19 +781,13 @@ namespace C1.Data
 					MapAdapter(adapter, view);
 					adapter.Update(new DataRow[] { row });
 				}
+				else if (ct != null)
+					WriteComposite(cn, conn, ct.CompositeTableDef, view, row, state);
 				else
 				{
 					IDbCommand cmd = (IDbCommand)(state == DataRowState.Added ? insert : state == DataRowState.Deleted ? delete : update);
 					if (cmd != null)
-					{
-						if (cmd.Connection == null)
-							cmd.Connection = cn;
-						int count = cmd.ExecuteNonQuery();
-						if (count == 0 && state != DataRowState.Added)
-							throw new DBConcurrencyException("The row was not found in the database table " + db.DbTableName + ".");
-						if (state == DataRowState.Added)
-							ReadIdentity(cn, conn, view, row);
-					}
+						Execute(cn, conn, db, Bound(view, row.Table, null), row, state, cmd);
 				}
 			}
 			catch (Exception ex)
@@ -776,7 +809,8 @@ namespace C1.Data
 					source.OnUpdateError(error);
 				return status != RowEventStatusEnum.Cancel;
 			}
-			if (cn != null || row.RowState != DataRowState.Unchanged)
+			// An adapter has already accepted the row, and a deleted row is then gone.
+			if (row.RowState != DataRowState.Detached)
 			{
 				row.ClearErrors();
 				row.AcceptChanges();
@@ -784,16 +818,107 @@ namespace C1.Data
 			return status != RowEventStatusEnum.Cancel;
 		}
 
+		private static void Execute(IDbConnection cn, Connection conn, DbTable db, ArrayList bound, DataRow row, DataRowState state, IDbCommand cmd)
+		{
+			if (cmd.Connection == null)
+				cmd.Connection = cn;
+			int count = cmd.ExecuteNonQuery();
+			if (count == 0 && state != DataRowState.Added)
+				throw new DBConcurrencyException("The row was not found in the database table " + db.DbTableName + ".");
+			if (state == DataRowState.Added)
+				ReadIdentity(cn, conn, bound, row);
+		}
+
 		/// <summary>
-		/// The bound database fields of the view with their columns.
+		/// Writes a composite row to the database tables of its views that are not read-only and
+		/// that hold a part of the row: inserts and changes go parent views first, deletes child
+		/// views first; the key values of an inserted parent go on to its child views' join fields.
 		/// </summary>
-		private static ArrayList Bound(TableView view, DataTable table)
+		private static void WriteComposite(IDbConnection cn, Connection conn, CompositeTableDef def, TableView view, DataRow row, DataRowState state)
+		{
+			ArrayList parts = new ArrayList();
+			for (int count = -1; count != parts.Count; )
+			{
+				count = parts.Count;
+				foreach (TableView v in def.TableViews)
+				{
+					bool ready = !parts.Contains(v);
+					foreach (ViewRelation r in def.ViewRelations)
+						ready &= r.Child != v || r.Parent == null || r.Parent == v || parts.Contains(r.Parent);
+					if (ready)
+						parts.Add(v);
+				}
+			}
+			if (state == DataRowState.Deleted)
+				parts.Reverse();
+			foreach (TableView part in parts)
+			{
+				DbTable db = part.Table as DbTable;
+				ArrayList bound = Bound(view, row.Table, part);
+				bool hasRow = false;
+				foreach (object[] pair in bound)
+				{
+					DataColumn col = (DataColumn)pair[1];
+					if (state == DataRowState.Added)
+						hasRow |= col.ColumnMapping != MappingType.Hidden && row[col] != DBNull.Value;
+					else
+						hasRow |= row[col, DataRowVersion.Original] != DBNull.Value;
+				}
+				if (part.ReadOnly || db == null || !hasRow)
+					continue;
+				IDbCommand cmd = state == DataRowState.Added ? BuildInsert(cn, conn, db, bound, row)
+					: state == DataRowState.Deleted ? BuildDelete(cn, conn, db, bound, row) : BuildUpdate(cn, conn, db, bound, row);
+				if (cmd != null)
+					Execute(cn, conn, db, bound, row, state, cmd);
+				if (state != DataRowState.Added)
+					continue;
+				foreach (ViewRelation r in def.ViewRelations)
+					if (r.Parent == part && r.Child != null && SimpleOf(r.Relation) != null)
+						foreach (JoinCondition j in SimpleOf(r.Relation).Joins)
+						{
+							DataColumn from = BoundColumn(bound, j.ParentField), to = BoundColumn(Bound(view, row.Table, r.Child), j.ChildField);
+							if (from != null && to != null && row[from] != DBNull.Value)
+								Set(row, to, row[from]);
+						}
+			}
+		}
+
+		/// <summary>
+		/// The bound database fields of the view with their columns; with a part, only those of
+		/// that view of a composite table's definition, its hidden columns included.
+		/// </summary>
+		private static ArrayList Bound(TableView view, DataTable table, TableView part)
 		{
 			ArrayList list = new ArrayList();
 			foreach (TableViewField f in view.Fields)
-				if (f.Target is DbTableField && table.Columns[f.Name] != null)
+			{
+				CompositeTableField cf = f.TableField as CompositeTableField;
+				if (f.Target is DbTableField && table.Columns[f.Name] != null && (part == null || cf != null && cf.TableViewField != null && cf.TableViewField.TableView == part))
 					list.Add(new object[] { f.Target, table.Columns[f.Name] });
+			}
+			foreach (DataColumn col in table.Columns)
+			{
+				TableViewField vf = col.ExtendedProperties["Part"] as TableViewField;
+				if (vf != null && vf.TableView == part)
+					list.Add(new object[] { vf.Target, col });
+			}
 			return list;
+		}
+
+		private static DataColumn BoundColumn(ArrayList bound, Field field)
+		{
+			foreach (object[] pair in bound)
+				if (pair[0] == field)
+					return (DataColumn)pair[1];
+			return null;
+		}
+
+		private static void Set(DataRow row, DataColumn col, object value)
+		{
+			bool readOnly = col.ReadOnly;
+			col.ReadOnly = false;
+			row[col] = Convert.ChangeType(value, col.DataType);
+			col.ReadOnly = readOnly;
 		}
 
 		private static void AddParameter(IDbCommand cmd, Connection conn, object value)
@@ -817,11 +942,11 @@ namespace C1.Data
 			}
 		}
 
-		private static IDbCommand BuildInsert(IDbConnection cn, Connection conn, DbTable db, TableView view, DataRow row)
+		private static IDbCommand BuildInsert(IDbConnection cn, Connection conn, DbTable db, ArrayList bound, DataRow row)
 		{
 			IDbCommand cmd = cn.CreateCommand();
 			string names = "", values = "";
-			foreach (object[] pair in Bound(view, row.Table))
+			foreach (object[] pair in bound)
 			{
 				DbTableField f = (DbTableField)pair[0];
 				object value = row[(DataColumn)pair[1]];
@@ -837,11 +962,11 @@ namespace C1.Data
 			return cmd;
 		}
 
-		private static IDbCommand BuildUpdate(IDbConnection cn, Connection conn, DbTable db, TableView view, DataRow row)
+		private static IDbCommand BuildUpdate(IDbConnection cn, Connection conn, DbTable db, ArrayList bound, DataRow row)
 		{
 			IDbCommand cmd = cn.CreateCommand();
 			string set = "";
-			foreach (object[] pair in Bound(view, row.Table))
+			foreach (object[] pair in bound)
 			{
 				DbTableField f = (DbTableField)pair[0];
 				DataColumn col = (DataColumn)pair[1];
@@ -853,14 +978,14 @@ namespace C1.Data
 			}
 			if (set == "")
 				return null;
-			cmd.CommandText = "UPDATE " + Quote(conn, db.DbTableName) + " SET " + set + Where(cmd, conn, view, row);
+			cmd.CommandText = "UPDATE " + Quote(conn, db.DbTableName) + " SET " + set + Where(cmd, conn, bound, row);
 			return cmd;
 		}
 
-		private static IDbCommand BuildDelete(IDbConnection cn, Connection conn, DbTable db, TableView view, DataRow row)
+		private static IDbCommand BuildDelete(IDbConnection cn, Connection conn, DbTable db, ArrayList bound, DataRow row)
 		{
 			IDbCommand cmd = cn.CreateCommand();
-			cmd.CommandText = "DELETE FROM " + Quote(conn, db.DbTableName) + Where(cmd, conn, view, row);
+			cmd.CommandText = "DELETE FROM " + Quote(conn, db.DbTableName) + Where(cmd, conn, bound, row);
 			return cmd;
 		}
 
@@ -868,9 +993,8 @@ namespace C1.Data
 		/// Locates the row by its original key values, or by its locate fields when the table has
 		/// no key.
 		/// </summary>
-		private static string Where(IDbCommand cmd, Connection conn, TableView view, DataRow row)
+		private static string Where(IDbCommand cmd, Connection conn, ArrayList bound, DataRow row)
 		{
-			ArrayList bound = Bound(view, row.Table);
 			bool hasKey = false;
 			foreach (object[] pair in bound)
 				hasKey |= ((DbTableField)pair[0]).PrimaryKey;
@@ -896,9 +1020,9 @@ namespace C1.Data
 		/// <summary>
 		/// Reads the values the database gave the identity fields of an inserted row.
 		/// </summary>
-		private static void ReadIdentity(IDbConnection cn, Connection conn, TableView view, DataRow row)
+		private static void ReadIdentity(IDbConnection cn, Connection conn, ArrayList bound, DataRow row)
 		{
-			foreach (object[] pair in Bound(view, row.Table))
+			foreach (object[] pair in bound)
 			{
 				DbTableField f = (DbTableField)pair[0];
 				if (f.AutoIncrement != AutoIncrementEnum.UseDataSourceDefaultValue)
@@ -918,13 +1042,7 @@ namespace C1.Data
 					}
 					object value = cmd.ExecuteScalar();
 					if (value != null && value != DBNull.Value)
-					{
-						DataColumn col = (DataColumn)pair[1];
-						bool readOnly = col.ReadOnly;
-						col.ReadOnly = false;
-						row[col] = Convert.ChangeType(value, col.DataType);
-						col.ReadOnly = readOnly;
-					}
+						Set(row, (DataColumn)pair[1], value);
 				}
 			}
 		}
@@ -1023,18 +1141,21 @@ namespace C1.Data
 		{
 			EnsureStructure();
 			ds.ReadXml(fileName, XmlReadMode.IgnoreSchema);
+			filled = true;
 		}
 
 		public void ReadXml(Stream stream)
 		{
 			EnsureStructure();
 			ds.ReadXml(stream, XmlReadMode.IgnoreSchema);
+			filled = true;
 		}
 
 		public void ReadXml(XmlReader reader)
 		{
 			EnsureStructure();
 			ds.ReadXml(reader, XmlReadMode.IgnoreSchema);
+			filled = true;
 		}
 
 		#endregion
