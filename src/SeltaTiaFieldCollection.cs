@@ -78,6 +78,7 @@ namespace C1.Data.Express
 			field.SetOwnerTable(m_table);
 
 			field.CreateViewField();
+			m_table.TableView.Fields.Follower = this;
 			
 			string defFieldName = ExpressMessages.ExpressFieldName;
 

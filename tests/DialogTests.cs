@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.ComponentModel.Design;
+using System.Data;
 using System.Windows.Forms;
 using C1.Data.Express;
 using C1.Data.Express.Designers;
@@ -52,6 +53,10 @@ namespace C1.Data.Tests
 							Ui.Get<RadioButton>(f, "radioDbField").Checked = true;
 							ComboBox fields = Ui.Get<ComboBox>(f, "comboFieldName");
 							fields.SelectedIndex = fields.Items.IndexOf("Name");
+							Select(list, "Id");
+							Ui.Click(f, "buttonDown");
+							Select(list, "Name");
+							Ui.Click(f, "buttonRemove");
 							Ui.Click(f, "buttonOK");
 						},
 						"MessageBoxForm", Ui.Answer("OK", texts),
@@ -61,17 +66,17 @@ namespace C1.Data.Tests
 							Ui.Click(f, "buttonOK");
 						});
 					Assert.Contains("Deleting a PrimaryKey field is not allowed.", (string)texts[0]);
-					Assert.Equal(new[] { "Id", "Name", "City", "CalcField" }, Names(table));
-					Assert.Equal("Name", table.Fields[3].DbFieldName);
-					Assert.Equal("City", table.TableView.Fields[2].Name);
+					Assert.Equal(new[] { "Id", "City", "CalcField" }, Names(table));
+					Assert.Equal("Name", table.Fields[2].DbFieldName);
+					Assert.Equal("City", table.TableView.Fields[1].Name);
 
 					Ui.Drive(() => FieldsEditorForm.Edit(table), "FieldsEditorForm", (Action<Form>)delegate (Form f)
 					{
-						Select(Ui.Get<ListView>(f, "listFields"), "Name");
+						Select(Ui.Get<ListView>(f, "listFields"), "City");
 						Ui.Click(f, "buttonRemove");
 						Ui.Click(f, "buttonCancel");
 					});
-					Assert.Equal(new[] { "Id", "Name", "City", "CalcField" }, Names(table));
+					Assert.Equal(new[] { "Id", "City", "CalcField" }, Names(table));
 				}
 			}
 		}
@@ -139,6 +144,12 @@ namespace C1.Data.Tests
 					C1.Data.SchemaObjects.SimpleRelation rel = (C1.Data.SchemaObjects.SimpleRelation)ct.CompositeTableDef.ViewRelations[0].Relation;
 					Assert.True(rel.EnforceConstraints);
 					Assert.Equal("Id = CustomerId", rel.Joins[0].ToString());
+					table.ExpressConnection.Fill();
+					DataView rows = (DataView)TableTests.Rows(table);
+					rows.Sort = "Name, Amount";
+					Assert.Equal(4, rows.Count);
+					Assert.Equal(10.5m, rows[0]["Amount"]);
+					Assert.Equal("Oslo", rows[0]["City"]);
 
 					Ui.Drive(() => Assert.False(TableDesignerForm.ShowDesignerDialog(table, ref name)),
 						"TableDesignerForm", (Action<Form>)delegate (Form f)

@@ -136,29 +136,7 @@ namespace C1.Data.Express.Designers {
                     DbTable dbTable = Internal.SeltaTiaServices.RefreshSimpleTable(compositeTable.Schema, schemaImp, 
                         compositeTable.CompositeTableDef.TableViews[i].Name);
                     if (dbTable != null) {
-                        for (int j = 0; j < tableView.Fields.Count; j++) {
-                            // Hidden related fields are skipped, and a view field already linked
-                            // by a composite field is not added again.
-                            if (!C1DataSchemaManager.IsHiddenRelatedField(tableView.Fields[j])) {
-                                bool found = false;
-                                for (int k = 0; k < compositeTable.Fields.Count; k++) {
-                                    CompositeTableField compositeField = compositeTable.Fields[k] as CompositeTableField;
-                                    if (compositeField.TableViewField == tableView.Fields[j]) {
-                                        found = true;
-                                        break;
-                                    }
-                                }
-                                if (!found) {
-                                    CompositeTableField newField = new CompositeTableField(compositeTable);
-                                    // The field's own name is used when free; otherwise
-                                    // GetUniqueName picks a name built from the name plus an
-                                    // underscore.
-                                    newField.Name = Schema.GetUniqueName(compositeTable.Fields,
-                                        tableView.Fields[j].Name + "_", tableView.Fields[j].Name);
-                                    newField.TableViewField = tableView.Fields[j];
-                                }
-                            }
-                        }
+                        AddCompositeFields(compositeTable, tableView);
                     }
                 }
             }
@@ -179,6 +157,36 @@ namespace C1.Data.Express.Designers {
             // field list before the change is reported.
             table.RefreshFields();
             RaiseComponentChanged(null, null, null);
+        }
+
+        /// <summary>
+        /// Gives the composite table a field for each field of the view that it lacks.
+        /// </summary>
+        internal static void AddCompositeFields(CompositeTable compositeTable, TableView tableView)
+        {
+            for (int j = 0; j < tableView.Fields.Count; j++) {
+                // Hidden related fields are skipped, and a view field already linked
+                // by a composite field is not added again.
+                if (!C1DataSchemaManager.IsHiddenRelatedField(tableView.Fields[j])) {
+                    bool found = false;
+                    for (int k = 0; k < compositeTable.Fields.Count; k++) {
+                        CompositeTableField compositeField = compositeTable.Fields[k] as CompositeTableField;
+                        if (compositeField.TableViewField == tableView.Fields[j]) {
+                            found = true;
+                            break;
+                        }
+                    }
+                    if (!found) {
+                        CompositeTableField newField = new CompositeTableField(compositeTable);
+                        // The field's own name is used when free; otherwise
+                        // GetUniqueName picks a name built from the name plus an
+                        // underscore.
+                        newField.Name = Schema.GetUniqueName(compositeTable.Fields,
+                            tableView.Fields[j].Name + "_", tableView.Fields[j].Name);
+                        newField.TableViewField = tableView.Fields[j];
+                    }
+                }
+            }
         }
     }
 }

@@ -638,8 +638,7 @@ namespace C1.Data.Express.Designers
 			SchemaImporter importer = new SchemaImporter(schema, table.ConnectionType);
 			importer.IncludeTables = true;
 			importer.Open(table.InternalConnectionString);
-			foreach (string name in importer.Tables)
-				Internal.SeltaTiaServices.RefreshSimpleTable(schema, importer, name);
+			SchemaHelper.ImportSchema(table.ExpressConnection, importer);
 			C1.Data.SchemaObjects.CompositeTable ct = table.IsCompositeTable
 				? (C1.Data.SchemaObjects.CompositeTable)Internal.SeltaTiaServices.CopyTable(table.TableView.Table, schema)
 				: new C1.Data.SchemaObjects.CompositeTable(schema);
@@ -655,7 +654,13 @@ namespace C1.Data.Express.Designers
 					return false;
 				}
 			}
+			// The table's fields are rebuilt from its views' fields, as Refresh Schema does.
+			ct.Fields.Clear();
+			foreach (C1.Data.SchemaObjects.TableView view in ct.CompositeTableDef.TableViews)
+				SeltaTiaTableComponentDesigner.AddCompositeFields(ct, view);
 			SeltaTiaDesignTimeHelper.SetCompositeTable(table, ct);
+			Internal.SeltaTiaServices.RetrieveFields(table);
+			table.RefreshFields();
 			tableName = ct.Name;
 			return true;
 		}

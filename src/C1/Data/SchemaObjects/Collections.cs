@@ -105,11 +105,20 @@ namespace C1.Data.SchemaObjects
 		public TableViewField this[string name] { get { return (TableViewField)ByName(name); } }
 		public int IndexOf(TableViewField field) { return IndexOfItem(field); }
 
+		/// <summary>
+		/// A list kept in the fields' order, the express table's fields, swapped with them.
+		/// </summary>
+		internal IList Follower;
+
 		public void Swap(int index1, int index2)
 		{
-			object item = InnerList[index1];
-			InnerList[index1] = InnerList[index2];
-			InnerList[index2] = item;
+			foreach (IList list in new IList[] { InnerList, Follower })
+				if (list != null)
+				{
+					object item = list[index1];
+					list[index1] = list[index2];
+					list[index2] = item;
+				}
 		}
 	}
 
