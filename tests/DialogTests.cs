@@ -224,6 +224,25 @@ namespace C1.Data.Tests
 				Assert.True(moved.EnforceConstraints);
 				Assert.Equal(C1.Data.SchemaObjects.ReferentialIntegrityRuleEnum.SetNull, moved.DeleteRule);
 				Assert.Equal("CustomerId", conn.Relations[0].Joins[0].ChildFieldName);
+
+				// A taken name is stored unique and shown so; Cancel leaves the relations as they were.
+				string first = conn.Relations[0].SchemaRelationName;
+				int schemaRelations = conn.Schema.Relations.Count;
+				Ui.Drive(() => new SeltaTiaRelationsEditor().EditValue(context, null, conn.Relations),
+					"RelationDesignerForm", (Action<Form>)delegate (Form f)
+					{
+						Ui.Get<TextBox>(f, "textBoxName").Text = "CustOrders";
+						f.ValidateChildren();
+						Assert.Equal("CustOrders_1", Ui.Get<ListView>(f, "listRelations").Items[0].Text);
+						relate(f);
+						Ui.Click(f, "buttonCancel");
+					});
+				Assert.Equal(2, conn.Relations.Count);
+				Assert.Equal(schemaRelations, conn.Schema.Relations.Count);
+				Assert.Equal(first, conn.Relations[0].SchemaRelationName);
+				Assert.Equal("CustomerId", conn.Relations[0].Joins[0].ChildFieldName);
+				Assert.True(conn.Relations[1].EnforceConstraints);
+				Assert.Equal("CustOrders", conn.Schema.DataSetDefs[0].ViewRelations[conn.Relations[1].SchemaRelationName].Name);
 			}
 		}
 	}

@@ -142,7 +142,8 @@ namespace C1.Data.Express.Designers
 	}
 
 	/// <summary>
-	/// Opens the relation designer on the connection whose Relations property is edited.
+	/// Opens the relation designer on the connection whose Relations property is edited; Cancel
+	/// leaves the relations as they were.
 	/// </summary>
 	public class SeltaTiaRelationsEditor : UITypeEditor
 	{
@@ -156,14 +157,58 @@ namespace C1.Data.Express.Designers
 			SeltaTiaConnection connection = context == null ? null : context.Instance as SeltaTiaConnection;
 			if (connection == null)
 				return value;
+			// What the dialog may change: the schema relations and view relations, with the
+			// settings it edits in place, and the connection's relations, rebuilt from these.
+			Schema schema = connection.Schema;
+			string names = connection.SerializedRelations;
+			ArrayList relations = new ArrayList(), views = new ArrayList();
+			foreach (Relation r in schema.Relations)
+			{
+				SimpleRelation s = r as SimpleRelation;
+				relations.Add(s == null ? new object[] { r, r.Name }
+					: new object[] { r, r.Name, s.EnforceConstraints, s.UpdateCascadeRule, s.DeleteCascadeRule, new ArrayList(s.Joins) });
+			}
+			foreach (ViewRelation v in schema.DataSetDefs[0].ViewRelations)
+				views.Add(new object[] { v, v.Name, v.ExposedInBinding, v.GetRowsEvent });
 			using (RelationDesignerForm form = new RelationDesignerForm())
 			{
 				form.ExpConnection = connection;
 				IWindowsFormsEditorService service = provider == null ? null : (IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
 				DialogResult result = service != null ? service.ShowDialog(form) : form.ShowDialog();
 				if (result == DialogResult.OK)
+				{
 					context.OnComponentChanged();
+					return value;
+				}
 			}
+			connection.Relations.Clear();
+			schema.Relations.Clear();
+			foreach (object[] saved in relations)
+			{
+				Relation r = (Relation)saved[0];
+				schema.Relations.Add(r);
+				r.Name = (string)saved[1];
+				SimpleRelation s = r as SimpleRelation;
+				if (s == null)
+					continue;
+				s.EnforceConstraints = (bool)saved[2];
+				s.UpdateCascadeRule = (ReferentialIntegrityRuleEnum)saved[3];
+				s.DeleteCascadeRule = (ReferentialIntegrityRuleEnum)saved[4];
+				s.Joins.Clear();
+				foreach (JoinCondition j in (ArrayList)saved[5])
+					s.Joins.Add(j);
+			}
+			schema.DataSetDefs[0].ViewRelations.Clear();
+			foreach (object[] saved in views)
+			{
+				ViewRelation v = (ViewRelation)saved[0];
+				schema.DataSetDefs[0].ViewRelations.Add(v);
+				v.Name = (string)saved[1];
+				v.ExposedInBinding = (bool)saved[2];
+				v.GetRowsEvent = (bool)saved[3];
+			}
+			connection.SerializedRelations = names;
+			connection.RestoreSerializedRelations();
 			return value;
 		}
 	}

@@ -1032,7 +1032,7 @@ namespace C1.Data.Express.Designers
 
 			if ( this.listRelations.SelectedItems.Count == 1 )
 			{				
-				this.listRelations.SelectedItems[0].Text = this.textBoxName.Text;
+				this.listRelations.SelectedItems[0].Text = _relation.SchemaRelationName;
 			}
 		}
 
