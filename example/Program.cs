@@ -16,8 +16,11 @@ class Program
 		using (SqliteConnection cn = new SqliteConnection("Data Source=" + file))
 		{
 			cn.Open();
-			new SqliteCommand("CREATE TABLE Customers (Id INTEGER PRIMARY KEY, Name VARCHAR(40)); " +
-				"INSERT INTO Customers (Name) VALUES ('Ann'), ('Bob')", cn).ExecuteNonQuery();
+			new SqliteCommand("CREATE TABLE Customers (Id INTEGER PRIMARY KEY, Name VARCHAR(40))", cn).ExecuteNonQuery();
+			SqliteCommand insert = new SqliteCommand("INSERT INTO Customers (Name) VALUES (?), (?)", cn);
+			insert.Parameters.Add(new SqliteParameter(null, "Ann"));
+			insert.Parameters.Add(new SqliteParameter(null, "Bob"));
+			insert.ExecuteNonQuery();
 		}
 		try
 		{

@@ -80,14 +80,14 @@ namespace C1.Data.Tests
 				dan["Amount"] = 5m;
 				dan.EndEdit();
 				table.ExpressConnection.Update();
-				Assert.Equal(1L, db.Scalar("SELECT COUNT(*) FROM Orders WHERE OrderId = 1 AND Amount = 11"));
-				Assert.Equal(0L, db.Scalar("SELECT (SELECT COUNT(*) FROM Orders WHERE CustomerId = 2) + (SELECT COUNT(*) FROM Customers WHERE Id = 2)"));
-				Assert.Equal(1L, db.Scalar("SELECT COUNT(*) FROM Orders o JOIN Customers c ON c.Id = o.CustomerId WHERE c.Name = 'Dan' AND o.Amount = 5"));
+				Assert.Equal(1L, db.Scalar("SELECT COUNT(*) FROM Orders WHERE OrderId = ? AND Amount = ?", 1, 11));
+				Assert.Equal(0L, db.Scalar("SELECT (SELECT COUNT(*) FROM Orders WHERE CustomerId = ?) + (SELECT COUNT(*) FROM Customers WHERE Id = ?)", 2, 2));
+				Assert.Equal(1L, db.Scalar("SELECT COUNT(*) FROM Orders o JOIN Customers c ON c.Id = o.CustomerId WHERE c.Name = ? AND o.Amount = ?", "Dan", 5));
 
 				ct.CompositeTableDef.TableViews["Customers"].ReadOnly = true;
 				cid["Name"] = "Cy";
 				table.ExpressConnection.Update();
-				Assert.Equal("Cid", db.Scalar("SELECT Name FROM Customers WHERE Id = 3"));
+				Assert.Equal("Cid", db.Scalar("SELECT Name FROM Customers WHERE Id = ?", 3));
 				Assert.False(table.ExpressConnection.HasChanges());
 			}
 		}

@@ -71,7 +71,7 @@ namespace C1.Data.Tests
 				rows[1]["Name"] = "Bea";
 				rows[2].Delete();
 				table.ExpressConnection.Update();
-				Assert.Equal("Bea", db.Scalar("SELECT Name FROM Customers WHERE Id = 2"));
+				Assert.Equal("Bea", db.Scalar("SELECT Name FROM Customers WHERE Id = ?", 2));
 				Assert.Equal(2L, db.Scalar("SELECT COUNT(*) FROM Customers"));
 				Assert.False(table.ExpressConnection.HasChanges());
 			}
@@ -169,7 +169,7 @@ namespace C1.Data.Tests
 				conn.WriteXml(stream);
 				StringWriter text = new StringWriter();
 				conn.WriteXml(new XmlTextWriter(text));
-				db.Exec("DELETE FROM Customers WHERE Id = 3");
+				db.Exec("DELETE FROM Customers WHERE Id = ?", 3);
 
 				foreach (Action<SeltaTiaConnection> read in new Action<SeltaTiaConnection>[] {
 					c => c.ReadXml(file), c => c.ReadXml(new MemoryStream(stream.ToArray())), c => c.ReadXml(XmlReader.Create(new StringReader(text.ToString()))) })

@@ -15,32 +15,33 @@ namespace C1.Data.Tests
 		public Db()
 		{
 			C1.Win.ProviderInfo.TestsBegin = true;
-			Exec("CREATE TABLE Customers (Id INTEGER PRIMARY KEY, Name VARCHAR(40) NOT NULL, City TEXT NULL)",
-				"CREATE TABLE Orders (OrderId INTEGER PRIMARY KEY, CustomerId INTEGER NOT NULL REFERENCES Customers(Id), Amount DECIMAL(10,2))",
-				"INSERT INTO Customers (Name, City) VALUES ('Ann', 'Oslo'), ('Bob', NULL), ('Cid', 'Rome')",
-				"INSERT INTO Orders (CustomerId, Amount) VALUES (1, 10.5), (1, 20), (2, 7)");
+			Exec("CREATE TABLE Customers (Id INTEGER PRIMARY KEY, Name VARCHAR(40) NOT NULL, City TEXT NULL)");
+			Exec("CREATE TABLE Orders (OrderId INTEGER PRIMARY KEY, CustomerId INTEGER NOT NULL REFERENCES Customers(Id), Amount DECIMAL(10,2))");
+			Exec("INSERT INTO Customers (Name, City) VALUES (?, ?), (?, ?), (?, ?)", "Ann", "Oslo", "Bob", null, "Cid", "Rome");
+			Exec("INSERT INTO Orders (CustomerId, Amount) VALUES (?, ?), (?, ?), (?, ?)", 1, 10.5m, 1, 20m, 2, 7m);
 		}
 
 		public string ConnectionString { get { return "Provider=SQLite;Data Source=" + File; } }
 
-		public void Exec(params string[] sql)
+		public void Exec(string sql, params object[] values)
 		{
-			using (SqliteConnection cn = new SqliteConnection("Data Source=" + File))
-			{
-				cn.Open();
-				foreach (string s in sql)
-					using (SqliteCommand cmd = new SqliteCommand(s, cn))
-						cmd.ExecuteNonQuery();
-			}
+			Scalar(sql, values);
 		}
 
-		public object Scalar(string sql)
+		/// <summary>
+		/// Runs a statement with its values as parameters, in the order of its placeholders.
+		/// </summary>
+		public object Scalar(string sql, params object[] values)
 		{
 			using (SqliteConnection cn = new SqliteConnection("Data Source=" + File))
 			{
 				cn.Open();
 				using (SqliteCommand cmd = new SqliteCommand(sql, cn))
+				{
+					foreach (object value in values)
+						cmd.Parameters.Add(new SqliteParameter(null, value ?? DBNull.Value));
 					return cmd.ExecuteScalar();
+				}
 			}
 		}
 

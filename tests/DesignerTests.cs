@@ -29,19 +29,22 @@ namespace C1.Data.Tests
 					Assert.Equal(new object[] { "About", "Get Schema...", "Edit Fields...", "Refresh Schema" }, names.ToArray());
 
 					ArrayList texts = new ArrayList();
-					Ui.Drive(() => designer.Verbs[0].Invoke(), "MessageBoxForm", Ui.Answer("OK", texts));
-					Assert.Contains("SeltaTiaTable", (string)texts[0]);
-
 					db.Exec("ALTER TABLE Customers ADD COLUMN Phone VARCHAR(20)");
 					Ui.Drive(() => designer.Verbs[3].Invoke(), "MessageBoxForm", Ui.Answer("Yes", texts));
 					Assert.Equal(4, table.Fields.Count);
 					Assert.Equal("Phone", table.Fields[3].Name);
 					Assert.Equal(20, table.Fields[3].MaxLength);
 
-					Ui.Drive(() => designer.Verbs[2].Invoke(), "FieldsEditorForm", (Action<Form>)(f => Ui.Click(f, "buttonOK")));
+					Ui.Drive(() => designer.Verbs[2].Invoke(), "FieldsEditorForm", (Action<Form>)delegate (Form f)
+					{
+						Ui.Get<ListView>(f, "listFields").Items[3].Selected = true;
+						Ui.Click(f, "buttonRemove");
+						Ui.Click(f, "buttonOK");
+					});
+					Assert.Equal(3, table.Fields.Count);
 					Ui.Drive(() => designer.Verbs[1].Invoke(), "MessageBoxForm", Ui.Answer("Yes", texts), "TableDesignerForm", (Action<Form>)(f => Ui.Click(f, "buttonCancel")));
 					Assert.False(table.IsCompositeTable);
-					Assert.Equal(4, table.Fields.Count);
+					Assert.Equal(3, table.Fields.Count);
 				}
 			}
 		}

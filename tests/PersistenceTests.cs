@@ -129,7 +129,7 @@ namespace C1.Data.Tests
 				CurrencyManager cm = (CurrencyManager)context[table];
 				((DataRowView)cm.Current)["City"] = "Bergen";
 				cm.Position = 1;
-				Assert.Equal("Bergen", db.Scalar("SELECT City FROM Customers WHERE Id = 1"));
+				Assert.Equal("Bergen", db.Scalar("SELECT City FROM Customers WHERE Id = ?", 1));
 
 				ArrayList errors = new ArrayList();
 				table.UpdateError += delegate (object s, System.IO.ErrorEventArgs e) { errors.Add(e.GetException()); };

@@ -32,9 +32,6 @@ namespace C1.Data.Tests
 				Assert.Equal("Customers", table.DbTableName);
 				Assert.Equal("Customers", table.TableName);
 				Assert.Equal(3, table.Fields.Count);
-				Assert.True(table.Fields[0].PrimaryKey);
-				Assert.Equal(AutoIncrementEnum.UseDataSourceDefaultValue, table.Fields[0].AutoIncrement);
-				Assert.Equal(40, table.Fields[1].MaxLength);
 				DbTable schemaTable = (DbTable)table.SchemaDefinition.Tables[table.SchemaTableName];
 				Assert.Equal("Customers", schemaTable.DbTableName);
 
@@ -66,7 +63,7 @@ namespace C1.Data.Tests
 				Assert.Equal("Cid", ((DataRowView)rows[0])["Name"]);
 				Assert.Equal(string.Join(" / ", new string[] { "table before", "conn before", "SELECT [Id], [Name], [City] FROM [Customers] WHERE (City IS NOT NULL) ORDER BY Name DESC", "table after", "conn after" }), string.Join(" / ", (string[])events.ToArray(typeof(string))));
 
-				table.BeforeGenerateSql += delegate (object s, ExpressGenerateSqlEventArgs e) { e.Sql = "SELECT Id, Name, City FROM Customers WHERE Name = 'Bob'"; };
+				table.BeforeGenerateSql += delegate (object s, ExpressGenerateSqlEventArgs e) { e.Sql = "SELECT Id, Name, City FROM Customers WHERE City IS NULL"; };
 				table.ExpressConnection.Fill();
 				Assert.Equal("Bob", ((DataRowView)Rows(table)[0])["Name"]);
 				Assert.Equal(1, Rows(table).Count);

@@ -34,9 +34,9 @@ namespace C1.Data.Tests
 
 				Assert.False(conn.HasChanges());
 				Assert.Equal(4L, added["Id"]);
-				Assert.Equal("Bergen", db.Scalar("SELECT City FROM Customers WHERE Id = 1"));
-				Assert.Equal(0L, db.Scalar("SELECT COUNT(*) FROM Customers WHERE Id = 2"));
-				Assert.Equal("Dan", db.Scalar("SELECT Name FROM Customers WHERE Id = 4"));
+				Assert.Equal("Bergen", db.Scalar("SELECT City FROM Customers WHERE Id = ?", 1));
+				Assert.Equal(0L, db.Scalar("SELECT COUNT(*) FROM Customers WHERE Id = ?", 2));
+				Assert.Equal("Dan", db.Scalar("SELECT Name FROM Customers WHERE Id = ?", 4));
 				Assert.Equal("before,conn row,table row,conn row,table row,conn row,table row,after", string.Join(",", (string[])events.ToArray(typeof(string))));
 			}
 		}
@@ -52,12 +52,11 @@ namespace C1.Data.Tests
 				table.BeforeUpdateRow += delegate (object s, RowUpdateEventArgs e)
 				{
 					IDbCommand cmd = (IDbCommand)e.UpdateCommand;
-					cmd.CommandText = "UPDATE Customers SET City = 'Replaced' WHERE Id = 1";
-					cmd.Parameters.Clear();
+					cmd.CommandText = "UPDATE Customers SET City = upper(?) WHERE Id = ?";
 				};
 				rows[0]["City"] = "Bergen";
 				conn.Update();
-				Assert.Equal("Replaced", db.Scalar("SELECT City FROM Customers WHERE Id = 1"));
+				Assert.Equal("BERGEN", db.Scalar("SELECT City FROM Customers WHERE Id = ?", 1));
 
 				table = TableTests.Table(db, "Customers");
 				conn = table.ExpressConnection;
@@ -115,7 +114,7 @@ namespace C1.Data.Tests
 				conn.AcceptChanges();
 				Assert.False(conn.HasChanges());
 				conn.Update();
-				Assert.Equal("Ann", db.Scalar("SELECT Name FROM Customers WHERE Id = 1"));
+				Assert.Equal("Ann", db.Scalar("SELECT Name FROM Customers WHERE Id = ?", 1));
 			}
 		}
 	}
