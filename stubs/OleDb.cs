@@ -33,11 +33,6 @@ namespace System.Data.OleDb
 		{
 		}
 
-		public OleDbConnection(string connectionString)
-		{
-			ConnectionString = connectionString;
-		}
-
 		public override string ConnectionString
 		{
 			get { return connectionString; }

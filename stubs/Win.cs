@@ -26,8 +26,11 @@ namespace C1.Win
 	/// </summary>
 	internal class LicenseKeyInfo
 	{
-		public bool IsTrial { get; internal set; }
-		public bool IsExpired { get; internal set; }
+		private bool isTrial;
+		private bool isExpired;
+
+		public bool IsTrial { get { return isTrial; } internal set { isTrial = value; } }
+		public bool IsExpired { get { return isExpired; } internal set { isExpired = value; } }
 	}
 
 	/// <summary>

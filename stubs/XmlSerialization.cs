@@ -12,12 +12,14 @@ namespace C1.Util.Xml.Serialization
 	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
 	internal class CollectionElementTypeAttribute : Attribute
 	{
+		private Type elementType;
+
 		public CollectionElementTypeAttribute(Type elementType)
 		{
-			ElementType = elementType;
+			this.elementType = elementType;
 		}
 
-		public Type ElementType { get; private set; }
+		public Type ElementType { get { return elementType; } }
 	}
 
 	/// <summary>

@@ -39,6 +39,8 @@ namespace C1.Data
 		private Stack modes = new Stack();
 		private int actionDepth;
 		private Queue deferred = new Queue();
+		private bool wAppInfoEnabled;
+		private bool changeInProgress;
 
 		public event FillEventHandler BeforeFill;
 		public event FillEventHandler AfterFill;
@@ -52,7 +54,7 @@ namespace C1.Data
 		}
 
 		public IComponent Owner { get { return owner; } }
-		protected bool WAppInfoEnabled { get; set; }
+		protected bool WAppInfoEnabled { get { return wAppInfoEnabled; } set { wAppInfoEnabled = value; } }
 
 		public C1SchemaDef SchemaDef
 		{
@@ -119,7 +121,7 @@ namespace C1.Data
 			set { locale = value; ds.Locale = value; }
 		}
 
-		public bool ChangeInProgress { get; set; }
+		public bool ChangeInProgress { get { return changeInProgress; } set { changeInProgress = value; } }
 
 		public ExecutionModeEnum ExecutionMode
 		{

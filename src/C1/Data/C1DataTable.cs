@@ -100,8 +100,6 @@ namespace C1.Data
 			set { row[fieldName] = value; }
 		}
 
-		public DataRowStateEnum RowState { get { return (DataRowStateEnum)row.RowState; } }
-
 		/// <summary>
 		/// The child rows of a relation; for a relation whose GetRowsEvent is set, the list that
 		/// the owner's GetChildRows handler gives.

@@ -30,25 +30,39 @@ namespace C1.Data
 
 	public class DataSetEventArgs : EventArgs
 	{
+		private C1DataSet dataSet;
+		private DataSetEventStatusEnum status;
+		private Exception exception;
+
 		public DataSetEventArgs(C1DataSet dataSet, DataSetEventStatusEnum status, Exception exception)
 		{
-			DataSet = dataSet;
+			this.dataSet = dataSet;
 			Status = status;
-			Exception = exception;
+			this.exception = exception;
 		}
 
-		public C1DataSet DataSet { get; private set; }
-		public DataSetEventStatusEnum Status { get; set; }
-		public Exception Exception { get; private set; }
+		public C1DataSet DataSet { get { return dataSet; } }
+		public DataSetEventStatusEnum Status { get { return status; } set { status = value; } }
+		public Exception Exception { get { return exception; } }
 	}
 
 	public class RowUpdateEventArgs : EventArgs
 	{
+		private DiagramSession session;
+		private C1DataRow row;
+		private RowEventStatusEnum status;
+		private Exception error;
+		private SqlResultStatusEnum sqlStatus;
+		private object insertCommand;
+		private object deleteCommand;
+		private object updateCommand;
+		private object selectCommand;
+
 		public RowUpdateEventArgs(DiagramSession session, C1DataRow row, RowEventStatusEnum status, Exception error,
 			SqlResultStatusEnum sqlStatus, object insertCommand, object deleteCommand, object updateCommand, object selectCommand)
 		{
-			Session = session;
-			Row = row;
+			this.session = session;
+			this.row = row;
 			Status = status;
 			Error = error;
 			SqlStatus = sqlStatus;
@@ -58,37 +72,49 @@ namespace C1.Data
 			SelectCommand = selectCommand;
 		}
 
-		public DiagramSession Session { get; private set; }
-		public C1DataRow Row { get; private set; }
-		public RowEventStatusEnum Status { get; set; }
-		public Exception Error { get; set; }
-		public SqlResultStatusEnum SqlStatus { get; set; }
-		public object InsertCommand { get; set; }
-		public object DeleteCommand { get; set; }
-		public object UpdateCommand { get; set; }
-		public object SelectCommand { get; set; }
+		public DiagramSession Session { get { return session; } }
+		public C1DataRow Row { get { return row; } }
+		public RowEventStatusEnum Status { get { return status; } set { status = value; } }
+		public Exception Error { get { return error; } set { error = value; } }
+		public SqlResultStatusEnum SqlStatus { get { return sqlStatus; } set { sqlStatus = value; } }
+		public object InsertCommand { get { return insertCommand; } set { insertCommand = value; } }
+		public object DeleteCommand { get { return deleteCommand; } set { deleteCommand = value; } }
+		public object UpdateCommand { get { return updateCommand; } set { updateCommand = value; } }
+		public object SelectCommand { get { return selectCommand; } set { selectCommand = value; } }
 	}
 
 	public class GetListEventArgs : EventArgs
 	{
+		private ArrayList list;
+		private C1DataRow row;
+		private string relationName;
+
 		public GetListEventArgs(ArrayList list, C1DataRow row, string relationName)
 		{
 			List = list;
-			Row = row;
-			RelationName = relationName;
+			this.row = row;
+			this.relationName = relationName;
 		}
 
 		/// <summary>
 		/// The rows of the list; a handler may fill it or put another list in its place.
 		/// </summary>
-		public ArrayList List { get; set; }
-		public C1DataRow Row { get; private set; }
-		public string RelationName { get; private set; }
+		public ArrayList List { get { return list; } set { list = value; } }
+		public C1DataRow Row { get { return row; } }
+		public string RelationName { get { return relationName; } }
 	}
 
 	public class GenerateSqlEventArgs : EventArgs
 	{
 		private TableView tableView;
+		private FilterConditions filter;
+		private DataSetEventStatusEnum status;
+		private object command;
+		private string sql;
+		private string clauseFields;
+		private string clauseFrom;
+		private string clauseWhere;
+		private string clauseOrderBy;
 
 		public GenerateSqlEventArgs(TableView diagEntity, FilterConditions filter, DataSetEventStatusEnum status, object command, string sql)
 			: this(diagEntity, filter, status, command, sql, "", "", "", "")
@@ -99,33 +125,33 @@ namespace C1.Data
 			string clauseFields, string clauseFrom, string clauseWhere, string clauseOrderBy)
 		{
 			tableView = diagEntity;
-			Filter = filter;
+			this.filter = filter;
 			Status = status;
 			Command = command;
 			Sql = sql;
-			ClauseFields = clauseFields;
-			ClauseFrom = clauseFrom;
-			ClauseWhere = clauseWhere;
-			ClauseOrderBy = clauseOrderBy;
+			this.clauseFields = clauseFields;
+			this.clauseFrom = clauseFrom;
+			this.clauseWhere = clauseWhere;
+			this.clauseOrderBy = clauseOrderBy;
 		}
 
 		public virtual TableView TableView { get { return tableView; } }
-		public FilterConditions Filter { get; private set; }
-		public DataSetEventStatusEnum Status { get; set; }
+		public FilterConditions Filter { get { return filter; } }
+		public DataSetEventStatusEnum Status { get { return status; } set { status = value; } }
 
 		/// <summary>
 		/// The command that fetches the rows; a handler may put its own IDbCommand here.
 		/// </summary>
-		public object Command { get; set; }
+		public object Command { get { return command; } set { command = value; } }
 
 		/// <summary>
 		/// The statement that fetches the rows; a handler may change it.
 		/// </summary>
-		public string Sql { get; set; }
-		public string ClauseFields { get; private set; }
-		public string ClauseFrom { get; private set; }
-		public string ClauseWhere { get; private set; }
-		public string ClauseOrderBy { get; private set; }
+		public string Sql { get { return sql; } set { sql = value; } }
+		public string ClauseFields { get { return clauseFields; } }
+		public string ClauseFrom { get { return clauseFrom; } }
+		public string ClauseWhere { get { return clauseWhere; } }
+		public string ClauseOrderBy { get { return clauseOrderBy; } }
 	}
 
 	/// <summary>
@@ -133,14 +159,17 @@ namespace C1.Data
 	/// </summary>
 	public class FilterCondition
 	{
+		private TableView tableView;
+		private string conditionText;
+
 		public FilterCondition(TableView tableView, string conditionText)
 		{
-			TableView = tableView;
-			ConditionText = conditionText;
+			this.tableView = tableView;
+			this.conditionText = conditionText;
 		}
 
-		public TableView TableView { get; private set; }
-		public string ConditionText { get; private set; }
+		public TableView TableView { get { return tableView; } }
+		public string ConditionText { get { return conditionText; } }
 	}
 
 	public class FilterConditions : IEnumerable

@@ -24,13 +24,15 @@ namespace C1.Data.SchemaObjects
 	/// </summary>
 	public class DataSetDef : Diagram
 	{
+		private FieldDefaults fieldDefaults;
+
 		public DataSetDef(Schema schema)
 		{
 			if (schema != null)
 				schema.DataSetDefs.Add(this);
 		}
 
-		public FieldDefaults FieldDefaults { get; set; }
+		public FieldDefaults FieldDefaults { get { return fieldDefaults; } set { fieldDefaults = value; } }
 	}
 
 	/// <summary>
@@ -43,6 +45,10 @@ namespace C1.Data.SchemaObjects
 		private Diagram diagram;
 		private Table table;
 		private TableViewFieldCollection fields = new TableViewFieldCollection();
+		private DataAccessModeEnum dataAccessMode;
+		private bool readOnly;
+		private bool allowAddNew;
+		private bool allowDelete;
 
 		public TableView(Diagram diagram, Table table)
 		{
@@ -78,10 +84,10 @@ namespace C1.Data.SchemaObjects
 		}
 
 		public Diagram Diagram { get { return diagram; } }
-		public DataAccessModeEnum DataAccessMode { get; set; }
-		public bool ReadOnly { get; set; }
-		public bool AllowAddNew { get; set; }
-		public bool AllowDelete { get; set; }
+		public DataAccessModeEnum DataAccessMode { get { return dataAccessMode; } set { dataAccessMode = value; } }
+		public bool ReadOnly { get { return readOnly; } set { readOnly = value; } }
+		public bool AllowAddNew { get { return allowAddNew; } set { allowAddNew = value; } }
+		public bool AllowDelete { get { return allowDelete; } set { allowDelete = value; } }
 
 		public string FillSort
 		{
@@ -124,6 +130,10 @@ namespace C1.Data.SchemaObjects
 	{
 		private string name = "";
 		private Relation relation;
+		private TableView parent;
+		private TableView child;
+		private bool exposedInBinding;
+		private bool getRowsEvent;
 
 		public ViewRelation(Diagram diagram, Relation relation)
 		{
@@ -140,11 +150,11 @@ namespace C1.Data.SchemaObjects
 			set { name = value; }
 		}
 
-		public TableView Parent { get; set; }
-		public TableView Child { get; set; }
+		public TableView Parent { get { return parent; } set { parent = value; } }
+		public TableView Child { get { return child; } set { child = value; } }
 		public Relation Relation { get { return relation; } }
-		public bool ExposedInBinding { get; set; }
-		public bool GetRowsEvent { get; set; }
+		public bool ExposedInBinding { get { return exposedInBinding; } set { exposedInBinding = value; } }
+		public bool GetRowsEvent { get { return getRowsEvent; } set { getRowsEvent = value; } }
 	}
 
 	/// <summary>

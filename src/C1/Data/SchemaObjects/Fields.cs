@@ -44,11 +44,6 @@ namespace C1.Data.SchemaObjects
 			}
 		}
 
-		internal Field RefField
-		{
-			get { return m_refField; }
-		}
-
 		public string Name
 		{
 			get { return name; }
@@ -215,6 +210,11 @@ namespace C1.Data.SchemaObjects
 	{
 		internal string dbFieldName = "";
 		internal bool allowDbNull = true;
+		private bool dataSourceReadOnly;
+		private bool updateIgnore;
+		private bool updateLocate;
+		private bool updateRefresh;
+		private FieldUpdateSetModeEnum updateSet;
 
 		public DbTableField(DbTable table) : base(table)
 		{
@@ -249,11 +249,11 @@ namespace C1.Data.SchemaObjects
 			UpdateSet = d.UpdateSet;
 		}
 
-		public bool DataSourceReadOnly { get; set; }
-		public bool UpdateIgnore { get; set; }
-		public bool UpdateLocate { get; set; }
-		public bool UpdateRefresh { get; set; }
-		public FieldUpdateSetModeEnum UpdateSet { get; set; }
+		public bool DataSourceReadOnly { get { return dataSourceReadOnly; } set { dataSourceReadOnly = value; } }
+		public bool UpdateIgnore { get { return updateIgnore; } set { updateIgnore = value; } }
+		public bool UpdateLocate { get { return updateLocate; } set { updateLocate = value; } }
+		public bool UpdateRefresh { get { return updateRefresh; } set { updateRefresh = value; } }
+		public FieldUpdateSetModeEnum UpdateSet { get { return updateSet; } set { updateSet = value; } }
 	}
 
 	/// <summary>

@@ -6,10 +6,13 @@ namespace C1.Data.SchemaObjects
 	public abstract class Relation
 	{
 		private string name = "";
+		private Table parent;
+		private Table child;
+		private Schema schema;
 
 		protected Relation(Schema schema)
 		{
-			Schema = schema;
+			this.schema = schema;
 			if (schema != null)
 				schema.Relations.Add(this);
 		}
@@ -20,9 +23,9 @@ namespace C1.Data.SchemaObjects
 			set { name = value; }
 		}
 
-		public Table Parent { get; set; }
-		public Table Child { get; set; }
-		internal Schema Schema { get; private set; }
+		public Table Parent { get { return parent; } set { parent = value; } }
+		public Table Child { get { return child; } set { child = value; } }
+		internal Schema Schema { get { return schema; } }
 	}
 
 	/// <summary>
@@ -31,17 +34,21 @@ namespace C1.Data.SchemaObjects
 	public class SimpleRelation : Relation
 	{
 		private JoinConditionCollection joins = new JoinConditionCollection();
+		private ReferentialIntegrityRuleEnum updateCascadeRule;
+		private ReferentialIntegrityRuleEnum deleteCascadeRule;
+		private bool enforceConstraints;
+		private bool overridable;
 
 		public SimpleRelation(Schema schema) : base(schema)
 		{
 			Overridable = true;
 		}
 
-		public ReferentialIntegrityRuleEnum UpdateCascadeRule { get; set; }
-		public ReferentialIntegrityRuleEnum DeleteCascadeRule { get; set; }
-		public bool EnforceConstraints { get; set; }
+		public ReferentialIntegrityRuleEnum UpdateCascadeRule { get { return updateCascadeRule; } set { updateCascadeRule = value; } }
+		public ReferentialIntegrityRuleEnum DeleteCascadeRule { get { return deleteCascadeRule; } set { deleteCascadeRule = value; } }
+		public bool EnforceConstraints { get { return enforceConstraints; } set { enforceConstraints = value; } }
 		public JoinConditionCollection Joins { get { return joins; } }
-		public bool Overridable { get; set; }
+		public bool Overridable { get { return overridable; } set { overridable = value; } }
 	}
 
 	/// <summary>
@@ -50,13 +57,17 @@ namespace C1.Data.SchemaObjects
 	/// </summary>
 	public class CompositeRelation : Relation
 	{
+		private TableView parentTableView;
+		private TableView childTableView;
+		private SimpleRelation simpleRelation;
+
 		public CompositeRelation(Schema schema) : base(schema)
 		{
 		}
 
-		public TableView ParentTableView { get; set; }
-		public TableView ChildTableView { get; set; }
-		public SimpleRelation SimpleRelation { get; set; }
+		public TableView ParentTableView { get { return parentTableView; } set { parentTableView = value; } }
+		public TableView ChildTableView { get { return childTableView; } set { childTableView = value; } }
+		public SimpleRelation SimpleRelation { get { return simpleRelation; } set { simpleRelation = value; } }
 	}
 
 	/// <summary>
@@ -64,14 +75,17 @@ namespace C1.Data.SchemaObjects
 	/// </summary>
 	public class JoinCondition
 	{
+		private TableField parentField;
+		private TableField childField;
+
 		public JoinCondition(JoinConditionCollection owner)
 		{
 			if (owner != null)
 				owner.Add(this);
 		}
 
-		public TableField ParentField { get; set; }
-		public TableField ChildField { get; set; }
+		public TableField ParentField { get { return parentField; } set { parentField = value; } }
+		public TableField ChildField { get { return childField; } set { childField = value; } }
 
 		public override string ToString()
 		{

@@ -13,12 +13,13 @@ namespace C1.Data.SchemaObjects
 		private RelationCollection relations = new RelationCollection();
 		private DataSetDefCollection dataSetDefs = new DataSetDefCollection();
 		private ConnectionCollection connections = new ConnectionCollection();
+		private bool isExpress;
 
 		public Schema()
 		{
 		}
 
-		public bool IsExpress { get; set; }
+		public bool IsExpress { get { return isExpress; } set { isExpress = value; } }
 		public TableCollection Tables { get { return tables; } }
 		public RelationCollection Relations { get { return relations; } }
 		public DataSetDefCollection DataSetDefs { get { return dataSetDefs; } }

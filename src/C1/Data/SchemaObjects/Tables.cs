@@ -20,6 +20,7 @@ namespace C1.Data.SchemaObjects
 	{
 		private Schema schema;
 		private TableFieldCollection fields = new TableFieldCollection();
+		private bool readOnly;
 
 		protected Table(Schema schema)
 		{
@@ -29,7 +30,7 @@ namespace C1.Data.SchemaObjects
 		}
 
 		public TableFieldCollection Fields { get { return fields; } }
-		public bool ReadOnly { get; set; }
+		public bool ReadOnly { get { return readOnly; } set { readOnly = value; } }
 		public Schema Schema { get { return schema; } }
 	}
 
@@ -40,6 +41,8 @@ namespace C1.Data.SchemaObjects
 	{
 		private string selectCommandText = "";
 		private string dbTableName = "";
+		private IDbDataAdapter dataAdapter;
+		private Connection connection;
 
 		/// <param name="schema">The schema the table joins.</param>
 		/// <param name="owner">Unused; callers pass null.</param>
@@ -64,8 +67,8 @@ namespace C1.Data.SchemaObjects
 			set { dbTableName = value == null ? "" : value; }
 		}
 
-		public IDbDataAdapter DataAdapter { get; set; }
-		public Connection Connection { get; set; }
+		public IDbDataAdapter DataAdapter { get { return dataAdapter; } set { dataAdapter = value; } }
+		public Connection Connection { get { return connection; } set { connection = value; } }
 	}
 
 	/// <summary>
@@ -78,7 +81,7 @@ namespace C1.Data.SchemaObjects
 
 		public CompositeTable(Schema schema) : base(schema)
 		{
-			def = new CompositeTableDef(this);
+			def = new CompositeTableDef();
 		}
 
 		public CompositeTableDef CompositeTableDef { get { return def; } }
@@ -89,13 +92,8 @@ namespace C1.Data.SchemaObjects
 	/// </summary>
 	public class CompositeTableDef : Diagram
 	{
-		private CompositeTable table;
-
-		internal CompositeTableDef(CompositeTable table)
+		internal CompositeTableDef()
 		{
-			this.table = table;
 		}
-
-		public CompositeTable CompositeTable { get { return table; } }
 	}
 }
