@@ -3,6 +3,8 @@ using System.ComponentModel;
 
 namespace C1.Data.Express
 {
+    public delegate void ExpressGenerateSqlEventHandler(object sender, ExpressGenerateSqlEventArgs e);
+
     /// <summary>
     /// Event data for SQL generation that adds the table name on top of the base arguments.
     /// </summary>

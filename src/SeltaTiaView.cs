@@ -3,8 +3,6 @@ using System.ComponentModel;
 
 namespace C1.Data.Express
 {
-	public delegate void ExpressGenerateSqlEventHandler(object sender, ExpressGenerateSqlEventArgs e);
-
 	/// <summary>
 	/// A view component that shows an express table.
 	/// </summary>

@@ -26,7 +26,7 @@ namespace C1.Data.Express.Designers
 			{
 				DesignerVerbCollection verbs = base.Verbs;
 				if (aboutVerb == null)
-					aboutVerb = new DesignerVerb("About", AboutBox);
+					aboutVerb = new DesignerVerb(C1.Util.Localization.F.dq("About"), AboutBox);
 				if (verbs.IndexOf(aboutVerb) == -1)
 					verbs.Add(aboutVerb);
 				return verbs;
@@ -41,24 +41,24 @@ namespace C1.Data.Express.Designers
 
 	internal class Strings
 	{
-		internal static string ExpressTableComponentDesignerVerb_GetSchema { get { return "Get Schema..."; } }
-		internal static string ExpressTableComponentDesignerVerb_EditFields { get { return "Edit Fields..."; } }
-		internal static string ExpressTableComponentDesignerVerb_RefreshSchema { get { return "Refresh Schema"; } }
-		internal static string GetSchemaWillResetTheSchema { get { return "Getting the schema replaces the fields of the table. Continue?"; } }
-		internal static string SeltaTiaDialogTitle { get { return "SeltaTiaTable"; } }
-		internal static string RefreshSchemaConfirmation { get { return "Read the table's schema from the database again?"; } }
-		internal static string ErrorCannotRefreshSchema { get { return "The table has no schema to refresh."; } }
+		internal static string ExpressTableComponentDesignerVerb_GetSchema { get { return C1.Util.Localization.F.dq("Get Schema..."); } }
+		internal static string ExpressTableComponentDesignerVerb_EditFields { get { return C1.Util.Localization.F.dq("Edit Fields..."); } }
+		internal static string ExpressTableComponentDesignerVerb_RefreshSchema { get { return C1.Util.Localization.F.dq("Refresh Schema"); } }
+		internal static string GetSchemaWillResetTheSchema { get { return C1.Util.Localization.F.dq("Getting the schema replaces the fields of the table. Continue?"); } }
+		internal static string SeltaTiaDialogTitle { get { return C1.Util.Localization.F.dq("SeltaTiaTable"); } }
+		internal static string RefreshSchemaConfirmation { get { return C1.Util.Localization.F.dq("Read the table's schema from the database again?"); } }
+		internal static string ErrorCannotRefreshSchema { get { return C1.Util.Localization.F.dq("The table has no schema to refresh."); } }
 	}
 
 	internal class GuiConstants
 	{
-		internal const string TableNotSelected = "Please select the tables to join first.";
-		internal const string EditJoinCaption = "Edit Join";
-		internal const string MessageBoxCaption = "Composite Table Editor";
-		internal const string TableViewNotSelected = "Table view '{0}' has no table.";
-		internal const string RelationNotSelected = "A table view has no relation to its parent.";
-		internal const string TableViewNoJoins = "Table view '{0}' has no join to its parent.";
-		internal const string TableViewBadJoins = "A join of table view '{0}' lacks a field.";
+		internal static readonly string TableNotSelected = C1.Util.Localization.F.dq("Please select the tables to join first.");
+		internal static readonly string EditJoinCaption = C1.Util.Localization.F.dq("Edit Join");
+		internal static readonly string MessageBoxCaption = C1.Util.Localization.F.dq("Composite Table Editor");
+		internal static readonly string TableViewNotSelected = C1.Util.Localization.F.dq("Table view '{0}' has no table.");
+		internal static readonly string RelationNotSelected = C1.Util.Localization.F.dq("A table view has no relation to its parent.");
+		internal static readonly string TableViewNoJoins = C1.Util.Localization.F.dq("Table view '{0}' has no join to its parent.");
+		internal static readonly string TableViewBadJoins = C1.Util.Localization.F.dq("A join of table view '{0}' lacks a field.");
 		internal const string RelPrefix = "Relation";
 		internal const string ViewRelPrefix = "ViewRelation";
 		internal const int OneToMany = 0;
@@ -67,7 +67,7 @@ namespace C1.Data.Express.Designers
 
 	internal class ResourcesEx
 	{
-		internal static string AppName { get { return "Fields"; } }
+		internal static string AppName { get { return C1.Util.Localization.F.dq("Fields"); } }
 		internal static string NewFieldNamePrefix { get { return "CalcField"; } }
 	}
 

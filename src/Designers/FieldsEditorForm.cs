@@ -697,7 +697,7 @@ namespace C1.Data.Express.Designers
 			field.DbFieldName = "";
 			// Update UI
 			bool tmpFlag = skipEvents;
-			// Lets the combo reset below pass through the combo handlers.
+			// The combo reset below skips the combo handlers.
 			skipEvents = true;
 			comboTableName.Enabled = fTable.IsCompositeTable && !radioCalculated.Checked;
 			comboFieldName.Enabled = !radioCalculated.Checked;
