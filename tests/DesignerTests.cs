@@ -45,6 +45,12 @@ namespace C1.Data.Tests
 					Ui.Drive(() => designer.Verbs[1].Invoke(), "MessageBoxForm", Ui.Answer("Yes", texts), "TableDesignerForm", (Action<Form>)(f => Ui.Click(f, "buttonCancel")));
 					Assert.False(table.IsCompositeTable);
 					Assert.Equal(3, table.Fields.Count);
+
+					// A table gone from the database is not refreshed: the warning shows and the fields stay.
+					db.Exec("ALTER TABLE Customers RENAME TO Clients");
+					Ui.Drive(() => designer.Verbs[3].Invoke(), "MessageBoxForm", Ui.Answer("Yes", texts), "MessageBoxForm", Ui.Answer("OK", texts));
+					Assert.Contains("The table has no schema to refresh.", (string)texts[texts.Count - 1]);
+					Assert.Equal(3, table.Fields.Count);
 				}
 			}
 		}

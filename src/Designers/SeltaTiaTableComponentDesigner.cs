@@ -143,6 +143,13 @@ namespace C1.Data.Express.Designers {
             else {
                 // A non-custom table takes a fresh copy of its schema table from the database.
                 newSchemaTable = Internal.SeltaTiaServices.RefreshSimpleTable(table.SchemaDefinition, schemaImp, table.SchemaTableName); 
+                // A table gone from the database leaves nothing to rebuild from: it warns and
+                // stops with the fields as they are.
+                if (newSchemaTable == null) {
+                    System.Windows.Forms.MessageBox.Show(Strings.ErrorCannotRefreshSchema, Strings.SeltaTiaDialogTitle,
+                        MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    return;
+                }
             }
             
             // The view fields are rebuilt from scratch so fields dropped from the schema
