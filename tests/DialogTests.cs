@@ -158,6 +158,7 @@ namespace C1.Data.Tests
 							tree.SelectedNode = tree.Nodes[0].Nodes[0];
 							Ui.Get<MenuItem>(f, "menuDeleteTable").PerformClick();
 							Assert.Equal(0, tree.Nodes[0].Nodes.Count);
+							Assert.Equal(0, ((TableDesignerForm)f).Table.CompositeTableDef.ViewRelations.Count);
 							Ui.Get<MenuItem>(f, "menuClear").PerformClick();
 							Assert.Equal(0, Ui.Get<TreeView>(f, "treeTables").Nodes.Count);
 							Ui.Click(f, "buttonCancel");

@@ -607,8 +607,20 @@ namespace C1.Data.Express.Designers
 				{
 					kTable.CompositeTableDef.TableViews.RemoveAt(oldIndex);
 				}
+				RemoveViewRelations(tv);
 				node.Remove();
 			}
+		}
+
+		/// <summary>
+		/// Removes the view relation that joins a removed view to its parent, so none is left
+		/// naming it.
+		/// </summary>
+		private void RemoveViewRelations(C1.Data.SchemaObjects.TableView tv)
+		{
+			for (int i = kTable.CompositeTableDef.ViewRelations.Count - 1; i >= 0; i--)
+				if (kTable.CompositeTableDef.ViewRelations[i].Child == tv)
+					kTable.CompositeTableDef.ViewRelations.RemoveAt(i);
 		}
 
 
@@ -847,6 +859,7 @@ namespace C1.Data.Express.Designers
 			// The selected node's own view is removed only after its whole subtree. This assumes
 			// the view is still in TableViews; IndexOf would give -1 otherwise.
 			kTable.CompositeTableDef.TableViews.RemoveAt(kTable.CompositeTableDef.TableViews.IndexOf(tv));
+			RemoveViewRelations(tv);
 			if (treeTables.SelectedNode == null)
 			{
 				checkReadOnly.Enabled = false;
