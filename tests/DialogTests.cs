@@ -73,6 +73,8 @@ namespace C1.Data.Tests
 					Ui.Drive(() => FieldsEditorForm.Edit(table), "FieldsEditorForm", (Action<Form>)delegate (Form f)
 					{
 						Select(Ui.Get<ListView>(f, "listFields"), "City");
+						Ui.Get<RadioButton>(f, "radioCalculated").Checked = true;
+						Assert.Equal("", table.Fields[1].DbFieldName);
 						Ui.Click(f, "buttonRemove");
 						Ui.Click(f, "buttonCancel");
 					});
