@@ -391,6 +391,7 @@ namespace C1.Data.Express.Designers
 			{
 				service.OnComponentChanged(table, null, null, null);
 			}
+			dlg.Dispose();
 
 			table.RefreshFields();
 			// The undo snapshot is removed from its diagram's table views whichever button closed
@@ -544,6 +545,7 @@ namespace C1.Data.Express.Designers
 					item.Selected = true;
 				}
 			}
+			form.Dispose();
 		}
 		// Move down button has been clicked
 		private void buttonDown_Click(object sender, System.EventArgs e)

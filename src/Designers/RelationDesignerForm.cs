@@ -916,6 +916,7 @@ namespace C1.Data.Express.Designers
 				_relation.Joins.Add(f.comboParentFields.SelectedItem.ToString(), f.comboChildFields.SelectedItem.ToString());
 				LoadData();
 			}
+			if(f != null) f.Dispose();
 		}
 
 		/// <summary>
@@ -972,6 +973,7 @@ namespace C1.Data.Express.Designers
 				LoadData();
 				listJoins.SelectedIndex = jIndex;
 			}
+			if(f != null) f.Dispose();
 		}
 
 		private void buttonRemoveJoin_Click(object sender, System.EventArgs e)

@@ -779,6 +779,7 @@ namespace C1.Data.Express.Designers
 				// part of that collection.
 				RefreshJoins();
 			}
+			dlg.Dispose();
 		}
 
 		private void treeTables_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
@@ -938,6 +939,7 @@ namespace C1.Data.Express.Designers
 				}
 				RefreshJoins();
 			}
+			dlg.Dispose();
 		}
 
 		private void buttonAddView_Click(object sender, System.EventArgs e)
@@ -971,6 +973,7 @@ namespace C1.Data.Express.Designers
 			{
 				AddChildView(treeTables.SelectedNode, dlg.comboBoxTableName.SelectedItem.ToString(), dlg.Rbn1uM.Checked);
 			}
+			dlg.Dispose();
 		}
 
 		private void treeTables_BeforeCollapse(object sender, System.Windows.Forms.TreeViewCancelEventArgs e)
